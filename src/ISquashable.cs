@@ -1,0 +1,10 @@
+using UnityEngine;
+
+/// <summary>
+/// RestoreSquashed is given the catchable object involved in restoring.
+/// </summary>
+public interface ISquashable
+{
+    void GetSquashed();
+    void RestoreSquashed(GameObject catchable);
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class OffsetCamera : MonoBehaviour
+{
+    private void Awake()
+    {
+        
+    }
+
+    private void Update()
+    {
+        
+    }
+}

@@ -1,0 +1,85 @@
+using System;
+using UnityEngine;
+
+[Serializable]
+public class QuackRay {
+	public Vector3 startOffset;
+	public Vector3 length;
+	public QuackRay[] chain;
+}
+
+public class Raycaster : MonoBehaviour {
+	public QuackRay[] rays;
+	[SerializeField] LayerMask layerMask;
+	public RaycastHit rayHit;
+	public bool hit { get; private set; }
+	public bool debug;
+	[SerializeField] bool disabled = false;
+
+	// Use this for initialization
+	void Start () {
+		
+	}
+	
+	void RaycastRecursive(QuackRay quackRay, Vector3 startPos, LayerMask newLayerMask) {
+		startPos +=  transform.right * quackRay.startOffset.x + transform.up * quackRay.startOffset.y + transform.forward * quackRay.startOffset.z;
+
+		var right = transform.right * quackRay.length.x;
+		var up = transform.up * quackRay.length.y;
+		var forward = transform.forward * quackRay.length.z;
+		var totalLength = right + up + forward;
+
+		var endPos = startPos + totalLength;
+		var ray = new Ray(startPos, totalLength);
+
+		if (Physics.Raycast(ray, out rayHit, totalLength.magnitude, newLayerMask)) {
+			hit = true;
+		} else {
+			foreach(QuackRay ray2 in quackRay.chain) {
+				RaycastRecursive(ray2, endPos, newLayerMask );
+			}
+		}
+	}
+
+	public void Enable(bool truth) {
+		disabled = !truth;
+	}
+
+	public bool Raycast(LayerMask newLayerMask) {
+		foreach(QuackRay ray in rays) {
+			RaycastRecursive(ray, transform.position, newLayerMask );
+		}
+		return hit;
+	}
+
+	public bool Raycast() {
+		foreach(QuackRay ray in rays) {
+			RaycastRecursive(ray, transform.position, layerMask );
+		}
+		return hit;
+	}
+	public bool Raycast(out RaycastHit foundRayHit) {
+		foreach(QuackRay ray in rays) {
+			RaycastRecursive(ray, transform.position, layerMask );
+		}
+		foundRayHit = rayHit;
+		return hit;
+	}
+
+	public bool Raycast(out RaycastHit foundRayHit, LayerMask newLayerMask) {
+		foreach(QuackRay ray in rays) {
+			RaycastRecursive(ray, transform.position, newLayerMask );
+		}
+		foundRayHit = rayHit;
+		return hit;
+	}
+	
+
+	void Update () {
+		hit = false;
+		if (disabled) {
+			return;
+		}
+		Raycast(layerMask);
+	}
+}
