@@ -87,11 +87,11 @@ public class CatchableInteractorPlayer : CatchableInteractor {
 				continue;
 
 			//Slipping hat logic, if we're in the hole
-			if (!Game.player.HoleIsDown(customHeight: 0.75f))
+			if (!Game.player.HoleIsDown(threshold: 0.75f))
 			{
 				if (touchingCatchables[i] is TinyJellyBoss)
 				{
-					touchingCatchables[i].GetCaught(enemyCatcherObj);
+					touchingCatchables[i].GetCaught(enemyCatcherObj, 0f);
 					touchingCatchables.Remove(touchingCatchables[i]);
 					--i;
 				}

@@ -36,7 +36,7 @@ public class FallingRock : Actor
         Player player = other.GetComponent<Player>();
         if (player != null)
         {
-            player.Die(MethodOfDeath.Impact);
+            player.Die(Wobbler.MethodOfDeath.Impact);
         }
     }
 

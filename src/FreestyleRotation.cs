@@ -80,7 +80,7 @@ public class FreestyleRotation : MonoBehaviour {
         if (player != null) {
             objectToRound = player.moveRotator.rotationObj;
 
-            player.RoundToClosestRotation(objectToRound);
+            player.RoundToClosestRotation(objectToRound, 0.25f);
         }
     }
 

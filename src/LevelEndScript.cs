@@ -98,7 +98,7 @@ public class LevelEndScript : MonoBehaviour
             case FinishScreenManager.ButtonToClick.NextLevel:
                 Game.NextLevel();
                 break;
-            case FinishScreenManager.ButtonToClick.Restart:
+            case FinishScreenManager.ButtonToClick.PlayAgain:
                 Game.RestartImmediately(false);
                 break;
         }

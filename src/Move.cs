@@ -96,7 +96,7 @@ public class Move : MonoBehaviour
 	protected virtual void OnLandedOnSomethingPhysics(Actor actor)
 	{
 		moveState = MoveState.Idle;
-		wobbler.squasher.Squash(0.15f, killColliders: true, extraSquash: true);
+		wobbler.squasher.Squash(0.15f, prohibitFalling: true, recover: true);
 		WobblerSoundEffects.instance.PlayLandingSound(1);
 	}
 
@@ -484,7 +484,7 @@ public class Move : MonoBehaviour
 
 		if (wobbler is Player)
 		{
-			wobbler.squasher.Squash(timer * 0.5f, killColliders: true, extraSquash: true);
+			wobbler.squasher.Squash(timer * 0.5f, prohibitFalling: true, recover: true);
 			WobblerSoundEffects.instance.PlayLandingSound(timer);
 		}
 

@@ -3,7 +3,7 @@ using UnityEngine.UI;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using SkinManager;
+using static SkinManager;
 
 public class PlanetGroup : MonoBehaviour {
 
