@@ -25,7 +25,7 @@ public class HandheldInput : AbstractInput
 	private void Awake()
 	{
 		// Continuous mode repeats the last swipe direction while the finger stays down.
-		continousInput = PlayerPrefs.GetInt("continuous input") == 1 ? true : false;
+		continousInput = PlayerPrefs.GetInt("continuous input") == 0 ? true : false;
 	}
 
 	private void Start () 

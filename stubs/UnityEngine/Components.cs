@@ -167,11 +167,18 @@ namespace UnityEngine.Audio
 {
     public class AudioMixer : Object
     {
-        public List<AudioMixerSnapshot> snapshots = new List<AudioMixerSnapshot>();
+        /// <summary>The names of the mixer's snapshots.</summary>
+        public string[] snapshots = new string[0];
         /// <summary>The snapshot last transitioned to.</summary>
         public AudioMixerSnapshot current;
+        readonly Dictionary<string, AudioMixerSnapshot> found = new Dictionary<string, AudioMixerSnapshot>();
 
-        public AudioMixerSnapshot FindSnapshot(string name) => snapshots.Find(s => s.name == name);
+        public AudioMixerSnapshot FindSnapshot(string name)
+        {
+            if (Array.IndexOf(snapshots, name) < 0) return null;
+            if (!found.TryGetValue(name, out AudioMixerSnapshot s)) found[name] = s = new AudioMixerSnapshot { name = name, mixer = this };
+            return s;
+        }
     }
 
     public class AudioMixerSnapshot : Object

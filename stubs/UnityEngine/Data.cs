@@ -1,6 +1,6 @@
 // Stand-in of the engine's data: PlayerPrefs (kept in a file in a folder a setting names),
-// JsonUtility, and the scene manager. Resources.Load and the scene build list come later: for now
-// Load finds nothing and the build list is empty.
+// JsonUtility, and the scene manager, whose build list is the plain file BuildSettings.txt shipped
+// with the scripts (one scene name a line, in build order).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -101,11 +101,6 @@ namespace UnityEngine
         }
     }
 
-    public static class Resources
-    {
-        public static Object Load(string path) => null;
-        public static T Load<T>(string path) where T : Object => Load(path) as T;
-    }
 }
 
 namespace UnityEngine.SceneManagement
@@ -118,7 +113,10 @@ namespace UnityEngine.SceneManagement
 
     public static class SceneManager
     {
-        static readonly List<string> buildList = new List<string>();
+        static List<string> list;
+
+        static List<string> buildList => list ??= File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "BuildSettings.txt"))
+            .Select(l => l.Trim()).Where(l => l.Length > 0 && !l.StartsWith("#")).ToList();
         static Scene active = new Scene { buildIndex = -1, name = "" };
         static Scene? pending;
 
