@@ -1,22 +1,11 @@
-using System;
-using System.IO;
 using UnityEngine;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>J21: progression through Level and LevelList, and LevelManager's score.</summary>
-public class ProgressionTests
+public class ProgressionTests : SceneTest
 {
-    public ProgressionTests()
-    {
-        EngineHost.Reset();
-        PlayerPrefs.folder = Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid());
-        PlanetGroup.selectionState = PlanetGroup.SelectionState.MainMenu;
-        LevelList.level.Clear();
-        LevelList.Init();
-    }
-
     [Fact]
     public void CompletingALevelUnlocksTheNextAndSavesIt()
     {

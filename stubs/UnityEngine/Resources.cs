@@ -91,7 +91,7 @@ namespace UnityEngine
         }
 
         static Type FindType(string name) =>
-            AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes()).First(t => t.Name == name || t.FullName == name);
+            AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes()).First(t => typeof(Object).IsAssignableFrom(t) && (t.Name == name || t.FullName == name));
 
         static object Value(string text, Type type, GameObject root)
         {
