@@ -19,7 +19,7 @@ public abstract class SceneTest : IDisposable
         LevelList.Init();
     }
 
-    public void Dispose() => EngineHost.Reset();
+    public virtual void Dispose() => EngineHost.Reset();
 
     protected static void Frames(int count)
     {
