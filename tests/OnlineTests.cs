@@ -177,7 +177,7 @@ public class OnlineTests : SceneTest
         Wait(() => status.text == "Success!");
         Auth.Logout();
         SignIn("alice", "secret");
-        poster.state = PublishScore.State.ready;
+        status.text = "";
         poster.StartCoroutine(poster.PostRQ(101, 8, 2f, 9900));
         Wait(() => status.text == "Success!");
         bool told = false;

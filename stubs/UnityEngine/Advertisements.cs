@@ -1,4 +1,6 @@
-// Stand-in of the ad service (UnityEngine.Advertisements). For now it only compiles: no ad is ever ready.
+// Stand-in of the ad service (UnityEngine.Advertisements): an ad is always ready; Show ends the ad on
+// the next frame and hands its result to the callback. The setting Advertisement.result (or the
+// variable AD_RESULT: Finished, Skipped, Failed) says which result; Finished unless it is set.
 using System;
 
 namespace UnityEngine.Advertisements
@@ -17,7 +19,14 @@ namespace UnityEngine.Advertisements
 
     public static class Advertisement
     {
-        public static bool IsReady() => false;
-        public static void Show(ShowOptions options) { }
+        /// <summary>Setting: the result of the ads shown.</summary>
+        public static ShowResult result = Enum.TryParse(Environment.GetEnvironmentVariable("AD_RESULT"), out ShowResult r) ? r : ShowResult.Finished;
+
+        public static bool IsReady() => true;
+
+        public static void Show(ShowOptions options)
+        {
+            World.nextFrame.Add(() => options.resultCallback?.Invoke(result));
+        }
     }
 }
