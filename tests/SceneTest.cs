@@ -15,6 +15,7 @@ public abstract class SceneTest : IDisposable
         PlanetGroup.selectionState = PlanetGroup.SelectionState.MainMenu;
         PlanetGroup.cameFromBossFight = false;
         Auth._session = string.Empty;
+        UnityEngine.Advertisements.Advertisement.result = UnityEngine.Advertisements.ShowResult.Finished;
         LevelList.level.Clear();
         LevelList.Init();
     }

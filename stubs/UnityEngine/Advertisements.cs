@@ -1,5 +1,5 @@
 // Stand-in of the ad service (UnityEngine.Advertisements): an ad is always ready; Show ends the ad on
-// the next frame and hands its result to the callback. The setting Advertisement.result (or the
+// a later frame (the third after) and hands its result to the callback. The setting Advertisement.result (or the
 // variable AD_RESULT: Finished, Skipped, Failed) says which result; Finished unless it is set.
 using System;
 
@@ -26,7 +26,8 @@ namespace UnityEngine.Advertisements
 
         public static void Show(ShowOptions options)
         {
-            World.nextFrame.Add(() => options.resultCallback?.Invoke(result));
+            ShowResult shown = result;
+            World.Later(3, () => options.resultCallback?.Invoke(shown));
         }
     }
 }
