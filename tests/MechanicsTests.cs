@@ -121,4 +121,205 @@ public class MechanicsTests : SceneTest
         spawner.Spawn();
         Assert.Equal(Color.red, respawned.GetComponentInChildren<UnityEngine.UI.Image>().color);
     }
+
+    // ---- J6 enemies ----------------------------------------------------------------------------
+
+    [Fact]
+    public void AnEnemyInSightStepsTowardThePlayerReservingItsTile()
+    {
+        JellyEnemy enemy = null;
+        Round(() => enemy = Live(Pieces.Enemy(4, 1)));
+
+        Frames(3);
+        Assert.True(Game.grid.CheckTile(new Vector3(3, 0, 1), out Wobbler owner));
+        Assert.Same(enemy, owner);
+        Until(() => enemy.transform.position == new Vector3(3, 0, 1), 60);
+
+        Assert.Equal(new Vector3(3, 0, 1), enemy.transform.position);
+        Assert.False(Game.grid.CheckTile(new Vector3(4, 0, 1), out _));
+    }
+
+    [Fact]
+    public void AnEnemyOutOfSightStaysPut()
+    {
+        JellyEnemy enemy = null;
+        Round(() => enemy = Live(Pieces.Enemy(4, 1, vision: 3f)));
+        Seconds(2f);
+        Assert.Equal(new Vector3(4, 0, 1), enemy.transform.position);
+    }
+
+    [Fact]
+    public void TouchingThePlayerKillsItAndTheLevelRestarts()
+    {
+        Round(() => Live(Pieces.Enemy(3, 0)));
+        Player player = Game.player;
+
+        Until(() => player.isDead, 300);
+        Assert.Equal(Game.GameState.PlayerDead, Game.gameState);
+        Seconds(3.5f);
+
+        Assert.NotSame(player, Game.player);
+        Assert.Equal(0, LevelManager.instance.steps);
+    }
+
+    /// <summary>The example's level with the floor two tiles longer up the middle, and a piece at 0,2.</summary>
+    static void Lane(System.Action more = null, bool floorAt2 = true)
+    {
+        if (floorAt2) Scene.Activate(Scene.Floor(0, 2));
+        Scene.Activate(Scene.Floor(0, 3));
+        more?.Invoke();
+    }
+
+    [Fact]
+    public void RollingTheHoleDownOverAnEnemyCatchesAndCarriesIt()
+    {
+        JellyEnemy enemy = null;
+        Round(() => Lane(() => enemy = Live(Pieces.Enemy(0, 2, vision: 0f))));
+
+        Program.Play("up");
+        Program.Play("up");
+
+        Assert.False(Game.player.isDead);
+        Assert.Same(enemy, CatchableInteractorPlayer.instance.caughtEnemy);
+        Assert.Equal(Wobbler.State.Caught, enemy.state);
+        Program.Play("down");
+        Seconds(0.3f);
+        Assert.Equal(new Vector3(0, 0, 1), PlayerTile());
+        Assert.Same(CatchableInteractorPlayer.instance.enemyCatcherObj, enemy.transform.parent);
+        Assert.Equal(0.5f, Vector3.Distance(Game.player.moveRotator.rotationObj.position, enemy.transform.position), 2);
+    }
+
+    // ---- J7 dumping, orbs and the gate ---------------------------------------------------------
+
+    static JellyEnemy CatchAndDump(bool doorsClosed, bool deleteOnDump, out Gate gate, out DumpingSlab slab)
+    {
+        JellyEnemy enemy = null;
+        Gate g = null;
+        DumpingSlab s = null;
+        Round(() => Lane(() =>
+        {
+            enemy = Live(Pieces.Enemy(0, 2, vision: 0f));
+            s = Live(Pieces.Slab(0, 4, deleteOnDump));
+            g = Live(Pieces.Gate(3, 1, 1));
+        }));
+        if (doorsClosed) s.CloseDoors(0f);
+        gate = g;
+        slab = s;
+        foreach (string move in new[] { "up", "up", "up", "up" }) Program.Play(move);
+        return enemy;
+    }
+
+    [Fact]
+    public void ADumpedEnemySinksItsOrbFliesToThePlayerThenOpensTheGate()
+    {
+        JellyEnemy enemy = CatchAndDump(false, false, out Gate gate, out DumpingSlab slab);
+        Assert.Equal(new Vector3(0, 0, 4), PlayerTile());
+        Assert.Null(CatchableInteractorPlayer.instance.caughtEnemy);
+        Assert.Equal(1, Game.player.kills);
+        Assert.True(slab.doorsClosed);
+        Seconds(0.5f);
+        var orb = Object.FindObjectOfType<EnergyOrb>();
+        Assert.True(orb.flying);
+        Assert.True(enemy.transform.position.y < -0.5f);
+
+        Seconds(1.5f);
+        Assert.Equal(0f, Vector3.Distance(Game.player.transform.position + Vector3.up * 0.5f, orb.transform.position), 1);
+        Seconds(2f);
+
+        Assert.Equal(1, gate.orbsCollected);
+        Assert.True(enemy.harmless);
+        Assert.Contains(gate.GetComponent<AudioSource>().played, clip => clip.name == "door");
+        Seconds(2f);
+        Assert.False(gate.GetComponent<Collider>().enabled);
+        Assert.Empty(EngineHost.exceptions);
+    }
+
+    [Fact]
+    public void TheGateCountsOrbsAndOpensAtTheRequiredCount()
+    {
+        Gate gate = null;
+        Round(() => gate = Live(Pieces.Gate(3, 1, 2)));
+        bool opened = false;
+        gate.OnGateOpen += () => opened = true;
+
+        gate.ReceiveOrb();
+        Seconds(1f);
+        Assert.False(opened);
+        Assert.True(gate.GetComponent<Collider>().enabled);
+
+        gate.ReceiveOrb();
+        Seconds(1.2f);
+        Assert.True(opened);
+        Assert.True(gate.GetComponent<Collider>().enabled);
+        Seconds(0.2f);
+        Assert.False(gate.GetComponent<Collider>().enabled);
+    }
+
+    [Fact]
+    public void ADumpingSlabDeletesTheEnemyWhenSetTo()
+    {
+        JellyEnemy enemy = CatchAndDump(false, true, out _, out _);
+        Seconds(1f);
+        Assert.True(enemy == null);
+    }
+
+    [Fact]
+    public void ClosedDoorsKeepTheEnemyCaught()
+    {
+        JellyEnemy enemy = CatchAndDump(true, false, out Gate gate, out _);
+        Seconds(2f);
+        Assert.Same(enemy, CatchableInteractorPlayer.instance.caughtEnemy);
+        Assert.Equal(0, Game.player.kills);
+        Assert.Equal(0, gate.orbsCollected);
+    }
+
+    // ---- J8 cylinder traps and items -----------------------------------------------------------
+
+    [Fact]
+    public void TheHoleComingDownOnATrapDropsThePlayerInAndTheLevelRestarts()
+    {
+        Round(() => Lane(() =>
+        {
+            Live(Pieces.Slab(0, 2, false));
+            Live(Pieces.Trap(0, -1f, 2));
+        }, floorAt2: false));
+        Player player = Game.player;
+
+        Program.Play("up");
+        Program.Play("up");
+        Seconds(0.5f);
+
+        Assert.True(CylindertrapInteractor.instance.fallingIntoTrap);
+        Assert.Equal(Wobbler.State.Caught, player.state);
+        Assert.True(player.transform.position.y < -0.5f);
+        Seconds(3f);
+        Assert.NotSame(player, Game.player);
+    }
+
+    [Fact]
+    public void AnEnemyBecomesACylinderTrap()
+    {
+        JellyEnemy enemy = null;
+        Round(() => enemy = Live(Pieces.Enemy(4, 1, vision: 0f)));
+
+        enemy.BecomeCylinderTrap();
+        Frames(1);
+
+        Assert.NotNull(enemy.GetComponent<CylinderTrap>());
+        Assert.True(enemy == null);
+        Assert.Equal(0, enemy.gameObject.layer);
+    }
+
+    [Fact]
+    public void ACylinderItemIsCaughtOnAPunchLanding()
+    {
+        CylinderItem item = null;
+        Round(() => item = Live(Pieces.Enemy<CylinderItem>(0, 0, vision: 0f)));
+
+        LevelManager.instance.RunPunchLandEvent(Game.player.transform);
+        Seconds(0.5f);
+
+        Assert.Same(item, CatchableInteractorPlayer.instance.caughtEnemy);
+        Assert.Equal(Wobbler.State.Caught, item.state);
+    }
 }

@@ -192,8 +192,12 @@ public class OnlineTests : SceneTest
         Assert.Equal(9900, level.myscore.score);
         Assert.Equal(0, LevelList.level[102].myscore.score);
 
+        for (int i = 0; i < 100; i++)
+        {
+            EngineHost.Frame();
+            System.Threading.Thread.Sleep(2);
+        }
         told = false;
-        Seconds(1f);
         HighscoreManager.Refresh();
         Frames(30);
         Assert.False(told);

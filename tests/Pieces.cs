@@ -8,14 +8,17 @@ public static class Pieces
     static AudioClip Clip(string name) => new AudioClip { name = name };
 
     /// <summary>A jelly enemy that chases the player a tile at a time.</summary>
-    public static JellyEnemy Enemy(int x, int z, float vision = 5f)
+    public static JellyEnemy Enemy(int x, int z, float vision = 5f) => Enemy<JellyEnemy>(x, z, vision);
+
+    /// <summary>An enemy, or a cylinder item, on the enemy layer with its own mover.</summary>
+    public static T Enemy<T>(int x, int z, float vision = 5f) where T : Enemy
     {
         GameObject go = Scene.Make("Enemy " + x + "," + z, null, new Vector3(x, 0, z), 21);
         go.AddComponent<Rigidbody>().isKinematic = true;
-        Scene.Box(go, new Vector3(0, 0.5f, 0), new Vector3(0.8f, 1f, 0.8f));
+        Scene.Box(go, new Vector3(0, 0.4f, 0), new Vector3(0.8f, 0.8f, 0.8f));
         go.AddComponent<Animator>();
         var mover = go.AddComponent<Move>();
-        var enemy = go.AddComponent<JellyEnemy>();
+        var enemy = go.AddComponent<T>();
         Scene.Set(mover, "useInput", false);
         Scene.Set(mover, "moveDuration", 0.5f);
         Scene.Set(mover, "moveCurve", Scene.Linear());
@@ -29,9 +32,12 @@ public static class Pieces
         Scene.Set(enemy, "orbObject", Scene.Make("Orb", go.transform, new Vector3(0, 0.5f, 0)));
         var body = Scene.Make("JellyEnemy", go.transform).AddComponent<MeshRenderer>();
         body.materials = new[] { new Material(), new Material() };
-        Scene.Set(enemy, "mesh", body);
-        Scene.Set(enemy, "pSystem", Scene.Make("Particles", go.transform).AddComponent<ParticleSystem>());
-        Scene.Set(enemy, "eyeFadeMat", new Material());
+        if (enemy is JellyEnemy)
+        {
+            Scene.Set(enemy, "mesh", body);
+            Scene.Set(enemy, "pSystem", Scene.Make("Particles", go.transform).AddComponent<ParticleSystem>());
+            Scene.Set(enemy, "eyeFadeMat", new Material());
+        }
         return enemy;
     }
 
@@ -150,9 +156,10 @@ public static class Pieces
         return go.AddComponent<FallingRock>();
     }
 
-    public static CylinderTrap Trap(int x, int z)
+    /// <summary>A cylinder trap standing at the given height, as a dumped enemy becomes one.</summary>
+    public static CylinderTrap Trap(int x, float y, int z)
     {
-        GameObject go = Scene.Make("Trap", null, new Vector3(x, 0, z));
+        GameObject go = Scene.Make("Trap", null, new Vector3(x, y, z));
         go.AddComponent<Rigidbody>().isKinematic = true;
         Scene.Box(go, new Vector3(0, 0.5f, 0), new Vector3(0.8f, 1f, 0.8f), true);
         return go.AddComponent<CylinderTrap>();
