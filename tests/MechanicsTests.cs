@@ -15,6 +15,14 @@ public class MechanicsTests : SceneTest
         Until(() => Game.gameState == Game.GameState.RoundStarted);
     }
 
+    /// <summary>Holds an axis for a few frames, long enough to start a move, without waiting for it to end.</summary>
+    static void Roll(string axis, float value)
+    {
+        Input.SetAxis(axis, value);
+        Frames(5);
+        Input.SetAxis(axis, 0);
+    }
+
     static T Live<T>(T piece) where T : Component
     {
         piece.gameObject.SetActive(true);
@@ -321,5 +329,242 @@ public class MechanicsTests : SceneTest
 
         Assert.Same(item, CatchableInteractorPlayer.instance.caughtEnemy);
         Assert.Equal(Wobbler.State.Caught, item.state);
+    }
+
+    // ---- J9 floor switches ---------------------------------------------------------------------
+
+    static Gate SwitchedGate(out FloorSwitch floorSwitch, bool toggle = false, bool once = false)
+    {
+        Gate gate = null;
+        FloorSwitch s = null;
+        Round(() =>
+        {
+            gate = Live(Pieces.Gate(3, 1, 5));
+            s = Live(Pieces.Switch(1, 0, gate, "OpenGate", "CloseGate", toggle, once));
+        });
+        floorSwitch = s;
+        return gate;
+    }
+
+    static List<string> Watch(Gate gate)
+    {
+        var events = new List<string>();
+        gate.OnGateOpen += () => events.Add("open");
+        gate.OnGateClose += () => events.Add("close");
+        return events;
+    }
+
+    [Theory]
+    [InlineData(false, false, "open,close,open")]
+    [InlineData(true, false, "open,close")]
+    [InlineData(false, true, "open")]
+    public void ASwitchActivatesOnEnteringAndDeactivatesOnLeaving(bool toggle, bool once, string expected)
+    {
+        List<string> events = Watch(SwitchedGate(out FloorSwitch floorSwitch, toggle, once));
+
+        foreach (string move in new[] { "right", "left", "right" }) Program.Play(move);
+
+        Assert.Equal(expected, string.Join(",", events));
+        Assert.Contains(floorSwitch.switchPressed, MusicManager.instance.soundFXPlayer.played);
+    }
+
+    [Fact]
+    public void TheHoleDownDoesNotPressASwitch()
+    {
+        List<string> events = Watch(SwitchedGate(out _));
+        Program.Play("up");
+        Program.Play("right");
+        Program.Play("down");
+        Assert.Empty(events);
+    }
+
+    [Fact]
+    public void ASpawnerTakingItsCubeOffASwitchReleasesIt()
+    {
+        Gate gate = null;
+        ItemSpawner spawner = null;
+        FloorSwitch colour = null;
+        Round(() =>
+        {
+            gate = Live(Pieces.Gate(3, -1, 5));
+            spawner = Live(Pieces.Spawner(3, 1, Pieces.Cube(Vector3.zero, prefab: true).gameObject, true, false));
+            Live(Pieces.Switch(1, 1, gate, "OpenGate", "CloseGate"));
+            colour = Live(Pieces.Switch(4, -1, spawner, "Spawn", null));
+        });
+        List<string> events = Watch(gate);
+        Assert.Equal(new Color(0, 1, 0), spawner.color);
+        var cube = Object.FindObjectOfType<PushableCube>();
+
+        cube.transform.position = new Vector3(1, 0, 1);
+        Frames(2);
+        spawner.Spawn();
+        Frames(2);
+
+        Assert.Equal("open,close", string.Join(",", events));
+        Assert.Equal(new Vector3(3, 0, 1), cube.transform.position);
+    }
+
+    // ---- J10 boxing glove ----------------------------------------------------------------------
+
+    [Fact]
+    public void TheGlovePunchesThePlayerAlongTheArcToItsTarget()
+    {
+        BoxingGloveSwitch glove = null;
+        Round(() => glove = Live(Pieces.Glove(1, 0, new Vector3(3, 0, -1))));
+        Transform landed = null;
+        LevelManager.instance.OnLandAfterPunched += t => landed = t;
+
+        Roll("Horizontal", 1);
+        Seconds(0.2f);
+        Assert.True(Game.player.flyingFromPunch);
+        Seconds(0.6f);
+        Assert.True(Game.player.transform.position.y > 1f);
+        Seconds(1.2f);
+
+        Assert.Equal(new Vector3(3, 0, -1), PlayerTile());
+        Assert.False(Game.player.flyingFromPunch);
+        Assert.Same(Game.player.transform, landed);
+        Assert.Equal(1, glove.GetComponentInChildren<ParticleSystem>().plays);
+    }
+
+    [Fact]
+    public void TheGloveRechargesBeforePunchingAgain()
+    {
+        BoxingGloveSwitch glove = null;
+        Round(() => glove = Live(Pieces.Glove(1, 0, new Vector3(1, 0, 0))));
+        ParticleSystem particles = glove.GetComponentInChildren<ParticleSystem>();
+
+        Roll("Horizontal", 1);
+        Seconds(1.6f);
+        Assert.Equal(1, particles.plays);
+        Seconds(0.5f);
+        Assert.Equal(2, particles.plays);
+    }
+
+    [Fact]
+    public void ACarriedEnemyIsPunchedInsteadOfThePlayer()
+    {
+        JellyEnemy enemy = null;
+        Round(() => Lane(() =>
+        {
+            enemy = Live(Pieces.Enemy(0, 2, vision: 0f));
+            Scene.Activate(Scene.Floor(0, 4));
+            Live(Pieces.Glove(0, 4, new Vector3(3, 0, 1)));
+        }));
+
+        foreach (string move in new[] { "up", "up", "up", "up" }) Program.Play(move);
+        Seconds(2f);
+
+        Assert.Equal(new Vector3(0, 0, 4), PlayerTile());
+        Assert.Null(CatchableInteractorPlayer.instance.caughtEnemy);
+        Assert.Equal(new Vector3(3, 0, 1), enemy.transform.position);
+        Assert.False(enemy.isDead);
+    }
+
+    // ---- J11 water -----------------------------------------------------------------------------
+
+    [Fact]
+    public void ThePlayerDriftingFromTheWaterlineDrownsAndTheLevelRestarts()
+    {
+        Round(() => Live(Pieces.Water(new Vector3(0, -1, -3), new Vector3(3, 5, 3))));
+        Player player = Game.player;
+        var effect = Object.FindObjectOfType<WaterDeathEffect>();
+
+        Program.Play("down");
+        Roll("Vertical", -1);
+        Until(() => player.isDead, 300);
+
+        Assert.True(player.inWater);
+        Assert.Contains(player.gameInfo.water1, MusicManager.instance.soundFXPlayer.played);
+        Seconds(2.1f);
+        Assert.True(effect.waterEffect > 0.1f);
+        Seconds(1.5f);
+        Assert.NotSame(player, Game.player);
+    }
+
+    [Fact]
+    public void ACubeFloatsAtTheSurfaceAndLeavesTheWaterWhenRespawned()
+    {
+        ItemSpawner spawner = null;
+        Round(() =>
+        {
+            Live(Pieces.Water(new Vector3(0, -1, -3), new Vector3(3, 5, 3)));
+            spawner = Live(Pieces.Spawner(3, 1, Pieces.Cube(Vector3.zero, prefab: true).gameObject, true, false));
+        });
+        var cube = Object.FindObjectOfType<PushableCube>();
+        cube.transform.position = new Vector3(0, 0, -3);
+        cube.StartFalling(Vector3.zero, 0f);
+        Seconds(6f);
+
+        Assert.True(cube.inWater);
+        Assert.InRange(cube.transform.position.y, -2f, -0.5f);
+
+        spawner.Spawn();
+        Assert.False(cube.inWater);
+        Assert.Equal(new Vector3(3, 0, 1), cube.transform.position);
+    }
+
+    [Fact]
+    public void AnEnemyEnteringWaterBecomesATrap()
+    {
+        JellyEnemy enemy = null;
+        Round(() =>
+        {
+            Live(Pieces.Water(new Vector3(0, -1, -3), new Vector3(3, 5, 3)));
+            enemy = Live(Pieces.Enemy(0, -3, vision: 0f));
+        });
+
+        enemy.StartFalling(Vector3.zero, 0f);
+        Seconds(1f);
+
+        Assert.NotNull(enemy.GetComponent<CylinderTrap>());
+        Assert.Equal(0, enemy.gameObject.layer);
+    }
+
+    // ---- J12 falling rocks ---------------------------------------------------------------------
+
+    [Fact]
+    public void ARockKillsThePlayerUntilItFades()
+    {
+        FallingRock rock = null;
+        Round(() => rock = Live(Pieces.Rock(new Vector3(1, 0.5f, 1))));
+        rock.fadeOut = true;
+        rock.transform.position = new Vector3(0, 0.5f, 0);
+        Seconds(1f);
+        Assert.False(Game.player.isDead);
+        Assert.Equal(0.5f, rock.GetComponent<MeshRenderer>().material.color.a, 1);
+        Seconds(1.1f);
+        Assert.True(rock == null);
+
+        rock = Live(Pieces.Rock(new Vector3(0, 0.5f, 0)));
+        Frames(2);
+        Assert.True(Game.player.isDead);
+    }
+
+    // ---- J16 pause -----------------------------------------------------------------------------
+
+    [Theory]
+    [InlineData("ResumeButtonPressed", "JellyLand2")]
+    [InlineData("RestartButtonPressed", "JellyLand2")]
+    [InlineData("MainMenuButtonPressed", "LevelSelect")]
+    public void EscapePausesAndTheMenuButtonsDoWhatTheySay(string button, string scene)
+    {
+        Round(() => { });
+        Player player = Game.player;
+        Input.SetKey(KeyCode.Escape, true);
+        Frames(1);
+        Input.SetKey(KeyCode.Escape, false);
+
+        PauseMenu menu = PauseButton.pauseMenuInstance;
+        Assert.Equal(0f, Time.timeScale);
+        Assert.Equal(1f, ((CanvasGroup)Scene.Get(menu, "canvasGroup")).alpha);
+        Assert.True(Object.FindObjectOfType<UnityStandardAssets.ImageEffects.Blur>().enabled);
+
+        typeof(PauseMenu).GetMethod(button).Invoke(menu, null);
+        Frames(2);
+
+        Assert.Equal(1f, Time.timeScale);
+        Assert.Equal(scene, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Assert.Equal(button == "ResumeButtonPressed", (bool)player);
     }
 }

@@ -112,7 +112,7 @@ public static class Pieces
     public static FloorSwitch Switch(int x, int z, Object target, string onActivate, string onDeactivate, bool toggle = false, bool once = false)
     {
         GameObject go = Scene.Make("Switch", null, new Vector3(x, 0, z), 9);
-        Scene.Box(go, new Vector3(0, 0.05f, 0), new Vector3(0.9f, 0.1f, 0.9f), true);
+        Scene.Box(go, new Vector3(0, 0.05f, 0), new Vector3(0.4f, 0.1f, 0.4f), true);
         Scene.Make("Image", go.transform).AddComponent<Image>().color = new Color(0, 1, 0);
         var floorSwitch = go.AddComponent<FloorSwitch>();
         floorSwitch.switchPressed = Clip("pressed");
@@ -127,8 +127,8 @@ public static class Pieces
     /// <summary>A boxing glove on a tile that punches what stands on it to the target tile.</summary>
     public static BoxingGloveSwitch Glove(int x, int z, Vector3 target)
     {
-        GameObject go = Scene.Make("Boxing Glove", null, new Vector3(x, 0, z));
-        Scene.Box(go, new Vector3(0, 0.05f, 0), new Vector3(0.9f, 0.1f, 0.9f), true);
+        GameObject go = Scene.Make("Boxing Glove", null, new Vector3(x, 0, z), 2);
+        Scene.Box(go, new Vector3(0, 0.05f, 0), new Vector3(0.4f, 0.1f, 0.4f), true);
         var glove = go.AddComponent<BoxingGloveSwitch>();
         Scene.Set(glove, "boxingGloveObject", Scene.Make("Glove", go.transform, new Vector3(0, -0.5f, 0)).transform);
         Scene.Set(glove, "endPosTransform", Scene.Make("Target", null, target).transform);
