@@ -140,7 +140,7 @@ public class LevelSelectManager : MonoBehaviour
                     {
                         if (e.username == levelInfo.myscore.username)
                         {
-                            highscoreButton.MyScore();
+                            highscoreButton.MyScore(true);
                             found = true;
                         }
                         else
@@ -151,7 +151,7 @@ public class LevelSelectManager : MonoBehaviour
                             if (count == 10)
                             {
                                 highscoreButton.entry = levelInfo.myscore;
-                                highscoreButton.MyScore();
+                                highscoreButton.MyScore(true);
                                 highscoreButton.SetText();
                                 break;
                             }
