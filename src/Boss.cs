@@ -447,7 +447,7 @@ public class Boss : Actor
 			case State.Pattern:
 				// Odd hp steps clockwise and even hp counter-clockwise, so every hit reverses the
 				// loop.
-				movementPattern = (MovementPattern)(hp % 2);
+				movementPattern = (MovementPattern)((hp + 1) % 2);
 
 				switch (movementPattern)
                 {

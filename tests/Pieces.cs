@@ -153,6 +153,7 @@ public static class Pieces
         go.AddComponent<Rigidbody>().isKinematic = true;
         Scene.Box(go, Vector3.zero, new Vector3(0.8f, 0.8f, 0.8f), true);
         go.AddComponent<MeshRenderer>();
+        go.AddComponent<Animator>();
         return go.AddComponent<FallingRock>();
     }
 
