@@ -205,12 +205,18 @@ public class PlayTests : SceneTest
     }
 
     [Fact]
-    public void TheStepTextFollowsTheSteps()
+    public void TheStepTextFollowsTheStepsAndTheFpsTextTheFrameRate()
     {
         StartArrival();
         Program.Play("up");
         Program.Play("left");
 
         Assert.Equal("2", GameObject.Find("Steps").GetComponent<Text>().text);
+        Text fps = GameObject.Find("FPS").GetComponent<Text>();
+        Assert.Equal("(60 fps)", fps.text);
+        EngineHost.step = 1f / 30f;
+        Frames(4);
+        EngineHost.step = 1f / 60f;
+        Assert.Equal("(30 fps)", fps.text);
     }
 }

@@ -8,6 +8,7 @@ public abstract class SceneTest : IDisposable
     protected SceneTest()
     {
         EngineHost.Reset();
+        EngineHost.step = 1f / 60f;
         PlayerPrefs.folder = Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid());
         Game.gameState = Game.GameState.PreRound;
         LevelManager.firstTimeEntering = true;
