@@ -42,6 +42,16 @@ public class OnlineTests : SceneTest
         Assert.True(done());
     }
 
+    /// <summary>Runs frames for a fifth of a second, so the requests in flight are answered.</summary>
+    static void Settle()
+    {
+        for (int i = 0; i < 100; i++)
+        {
+            EngineHost.Frame();
+            System.Threading.Thread.Sleep(2);
+        }
+    }
+
     static Login MakeLogin(string user, string password, bool remember, out Text status)
     {
         if (UnityEngine.Camera.main == null) Scene.Activate(Scene.Make("Camera", null, Vector3.zero).AddComponent<UnityEngine.Camera>().gameObject);
@@ -155,11 +165,7 @@ public class OnlineTests : SceneTest
         Auth.Logout();
 
         Assert.False(Auth.online);
-        for (int i = 0; i < 100; i++)
-        {
-            EngineHost.Frame();
-            System.Threading.Thread.Sleep(2);
-        }
+        Settle();
         Auth._session = session;
         Auth.username = "alice";
         var poster = Poster(out Text status);
@@ -192,11 +198,7 @@ public class OnlineTests : SceneTest
         Assert.Equal(9900, level.myscore.score);
         Assert.Equal(0, LevelList.level[102].myscore.score);
 
-        for (int i = 0; i < 100; i++)
-        {
-            EngineHost.Frame();
-            System.Threading.Thread.Sleep(2);
-        }
+        Settle();
         told = false;
         HighscoreManager.Refresh();
         Frames(30);
