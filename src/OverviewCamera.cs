@@ -1,10 +1,11 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Camera that zooms in on a target: it moves onto the target's position plus an offset, or onto a
-/// transform's pose, over the time given.
+/// Camera that zooms in on a target: over the time given it moves onto the target's position plus
+/// an offset, or onto a transform's pose, following the target while it moves.
 /// </summary>
 public class OverviewCamera : MonoBehaviour
 {
@@ -21,26 +22,24 @@ public class OverviewCamera : MonoBehaviour
     }
 
     /// <summary>
-    /// Moves over duration to distance units back and height units up from the target plus offset,
-    /// looking at it.
+    /// Moves to distance units behind and height units above the target plus offset, looking at
+    /// it.
     /// </summary>
     public void ZoomOnTarget(Transform target, Vector3 offset, float duration, float distance, float height)
     {
-        Vector3 lookAt = target.position + offset;
-        Vector3 endPos = lookAt - Vector3.forward * distance + Vector3.up * height;
-        Quaternion endRot = Quaternion.LookRotation(lookAt - endPos);
-        StartZoom(endPos, endRot, duration, 0f);
+        Func<Vector3> endPos = () => target.position + offset - Vector3.forward * distance + Vector3.up * height;
+        StartZoom(endPos, () => Quaternion.LookRotation(target.position + offset - endPos()), duration, 0f);
     }
 
     /// <summary>
-    /// Moves onto the target's position and rotation over duration, after delay seconds.
+    /// Moves onto the target's position and rotation, after delay seconds.
     /// </summary>
     public void ZoomMatchTarget(Transform target, float duration, float delay)
     {
-        StartZoom(target.position, target.rotation, duration, delay);
+        StartZoom(() => target.position, () => target.rotation, duration, delay);
     }
 
-    void StartZoom(Vector3 endPos, Quaternion endRot, float duration, float delay)
+    void StartZoom(Func<Vector3> endPos, Func<Quaternion> endRot, float duration, float delay)
     {
         if (zoomRoutine != null)
         {
@@ -49,7 +48,7 @@ public class OverviewCamera : MonoBehaviour
         zoomRoutine = StartCoroutine(ZoomRoutine(endPos, endRot, duration, delay));
     }
 
-    IEnumerator ZoomRoutine(Vector3 endPos, Quaternion endRot, float duration, float delay)
+    IEnumerator ZoomRoutine(Func<Vector3> endPos, Func<Quaternion> endRot, float duration, float delay)
     {
         yield return new WaitForSeconds(delay);
 
@@ -59,8 +58,8 @@ public class OverviewCamera : MonoBehaviour
         while (timer < duration)
         {
             timer += Time.deltaTime;
-            transform.position = Vector3.Lerp(startPos, endPos, timer / duration);
-            transform.rotation = Quaternion.Lerp(startRot, endRot, timer / duration);
+            transform.position = Vector3.Lerp(startPos, endPos(), timer / duration);
+            transform.rotation = Quaternion.Lerp(startRot, endRot(), timer / duration);
             yield return null;
         }
     }

@@ -219,4 +219,31 @@ public class PlayTests : SceneTest
         EngineHost.step = 1f / 60f;
         Assert.Equal("(30 fps)", fps.text);
     }
+
+    [Fact]
+    public void TheOverviewCameraFollowsTheUfoInAndZoomsOnTheDeadPlayer()
+    {
+        OverviewCamera overview = null;
+        Load(() =>
+        {
+            Scene.Arrival();
+            GameObject go = Scene.Make("Overview Camera", null, new Vector3(0, 20, -20));
+            go.AddComponent<UnityEngine.Camera>();
+            overview = go.AddComponent<OverviewCamera>();
+            go.SetActive(true);
+        });
+        Seconds(1f);
+        Assert.Same(overview, Game.overviewCamera);
+        Assert.Contains(Game.player.GetComponent<CameraTarget>(), overview.cameraTargets);
+        Seconds(1.5f);
+        Assert.InRange(Vector3.Distance(Game.ufo.cameraStart.position, overview.transform.position), 0f, 0.1f);
+
+        Game.player.Die(Wobbler.MethodOfDeath.Impact);
+        Seconds(1.4f);
+
+        Vector3 expected = Game.player.transform.position + new Vector3(0, 4.75f, -4);
+        Assert.Equal(0f, Vector3.Distance(expected, overview.transform.position), 2);
+        Vector3 toPlayer = (Game.player.transform.position + Vector3.up * 0.75f - overview.transform.position).normalized;
+        Assert.Equal(1f, Vector3.Dot(overview.transform.forward, toPlayer), 3);
+    }
 }
