@@ -93,8 +93,8 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        /// <summary>Host setting: the screen size in pixels.</summary>
-        public static Vector2 screenSize = new Vector2(1920, 1080);
+        /// <summary>The screen size in pixels.</summary>
+        internal static Vector2 screenSize = new Vector2(1920, 1080);
 
         public float fieldOfView = 60f;
         public DepthTextureMode depthTextureMode;

@@ -88,7 +88,7 @@ namespace UnityEngine
     {
         public Vector3 velocity;
         public float drag;
-        public float mass = 1f;
+        internal float mass = 1f;
         public bool isKinematic;
         public bool useGravity = true;
 
@@ -100,7 +100,7 @@ namespace UnityEngine
 
     public static class Physics
     {
-        public const int DefaultRaycastLayers = ~(1 << 2);
+        internal const int DefaultRaycastLayers = ~(1 << 2);
         static readonly HashSet<(Collider, Collider)> ignored = new HashSet<(Collider, Collider)>();
         static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
 
