@@ -89,23 +89,17 @@ public class MusicAndSettingsTests : SceneTest
         Settings settings = MakeSettings(out Toggle music, out Toggle sound, out _);
         MusicManager manager = MusicManager.instance;
 
-        music.isOn = true;
-        settings.ToggleMusic();
-        sound.isOn = true;
-        settings.ToggleSoundFX();
-        Assert.True(manager.musicPlayer.mute);
-        Assert.Equal("Off", manager.soundFXMixer.current.name);
-        Assert.Equal(1, PlayerPrefs.GetInt("music"));
-        Assert.Equal(1, PlayerPrefs.GetInt("soundfx"));
-
-        music.isOn = false;
-        settings.ToggleMusic();
-        sound.isOn = false;
-        settings.ToggleSoundFX();
-        Assert.False(manager.musicPlayer.mute);
-        Assert.Equal("On", manager.soundFXMixer.current.name);
-        Assert.Equal(0, PlayerPrefs.GetInt("music"));
-        Assert.Equal(0, PlayerPrefs.GetInt("soundfx"));
+        foreach (bool on in new[] { true, false })
+        {
+            music.isOn = on;
+            settings.ToggleMusic();
+            sound.isOn = on;
+            settings.ToggleSoundFX();
+            Assert.Equal(on, manager.musicPlayer.mute);
+            Assert.Equal(on ? "Off" : "On", manager.soundFXMixer.current.name);
+            Assert.Equal(on ? 1 : 0, PlayerPrefs.GetInt("music"));
+            Assert.Equal(on ? 1 : 0, PlayerPrefs.GetInt("soundfx"));
+        }
     }
 
     [Theory]

@@ -2,7 +2,6 @@
 // JsonUtility, and the scene manager, whose build list is the plain file BuildSettings.txt shipped
 // with the scripts (one scene name a line, in build order).
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -80,13 +79,7 @@ namespace UnityEngine
             if (element != null)
             {
                 var items = e.ValueKind == JsonValueKind.Array ? e.EnumerateArray().Select(x => Read(x, element)).ToList() : new List<object>();
-                IList list = type.IsArray ? Array.CreateInstance(element, items.Count) : (IList)Activator.CreateInstance(type);
-                for (int i = 0; i < items.Count; i++)
-                {
-                    if (type.IsArray) list[i] = items[i];
-                    else list.Add(items[i]);
-                }
-                return list;
+                return Serializer.MakeList(type, element, items);
             }
             object obj = Activator.CreateInstance(type, true);
             foreach (FieldInfo f in Serializer.Fields(type).Where(Serializer.Serialized))

@@ -10,7 +10,6 @@
 // by path from its root (a component when the field wants one); "blank" a placeholder of the
 // field's type (missing art: sprites, clips, materials).
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -99,13 +98,7 @@ namespace UnityEngine
             {
                 Type element = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
                 var items = text.Trim('[', ']').Split(',', StringSplitOptions.RemoveEmptyEntries).Select(x => Value(x.Trim(), element, root)).ToList();
-                IList list = type.IsArray ? Array.CreateInstance(element, items.Count) : (IList)Activator.CreateInstance(type);
-                for (int i = 0; i < items.Count; i++)
-                {
-                    if (type.IsArray) list[i] = items[i];
-                    else list.Add(items[i]);
-                }
-                return list;
+                return Serializer.MakeList(type, element, items);
             }
             if (text.StartsWith("("))
             {

@@ -46,6 +46,18 @@ namespace UnityEngine
             return t.IsDefined(typeof(SerializableAttribute), false) && t.Assembly != typeof(object).Assembly && !typeof(Delegate).IsAssignableFrom(t);
         }
 
+        /// <summary>An array or List&lt;T&gt; of the field's type holding the items.</summary>
+        internal static IList MakeList(Type type, Type element, List<object> items)
+        {
+            IList list = type.IsArray ? Array.CreateInstance(element, items.Count) : (IList)Activator.CreateInstance(type);
+            for (int i = 0; i < items.Count; i++)
+            {
+                if (type.IsArray) list[i] = items[i];
+                else list.Add(items[i]);
+            }
+            return list;
+        }
+
         static bool IsPlainClass(Type t) =>
             t.IsClass && !typeof(Object).IsAssignableFrom(t) && t != typeof(string) && !t.IsArray && !t.IsGenericType && Kept(t);
 
