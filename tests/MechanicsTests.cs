@@ -95,14 +95,22 @@ public class MechanicsTests : SceneTest
     }
 
     [Fact]
-    public void ACubeLandingOnThePlayerKillsIt()
+    public void ACubeStackedOnAPushedCubeFallsOntoThePlayerUnderIt()
     {
-        PushableCube cube = null;
-        Round(() => cube = Live(Pieces.Cube(new Vector3(0, 3, 0))));
+        PushableCube bottom = null, top = null;
+        Round(() =>
+        {
+            bottom = Live(Pieces.Cube(new Vector3(0, 0, 1)));
+            top = Live(Pieces.Cube(new Vector3(0, 1, 1)));
+            Scene.Activate(Scene.Floor(0, 2));
+        });
 
-        cube.StartFalling(Vector3.zero, 0f);
-        Seconds(1.5f);
+        Program.Play("up");
+        Seconds(2.5f);
 
+        Assert.Equal(new Vector3(0, 0, 2), bottom.transform.position);
+        Assert.Equal(new Vector3(0, 0, 1), top.transform.position);
+        Assert.False(top.falling);
         Assert.True(Game.player.isDead);
         Assert.Equal(Game.GameState.PlayerDead, Game.gameState);
     }
