@@ -165,9 +165,13 @@ public class MechanicsTests : SceneTest
     }
 
     [Fact]
-    public void TouchingThePlayerKillsItAndTheLevelRestarts()
+    public void AnEnemyGoesAroundACubeToThePlayerKillsItAndTheLevelRestarts()
     {
-        Round(() => Live(Pieces.Enemy(3, 0)));
+        Round(() =>
+        {
+            Live(Pieces.Enemy(4, 1));
+            Live(Pieces.Cube(new Vector3(3, 0, 1)));
+        });
         Player player = Game.player;
 
         Until(() => player.isDead, 300);

@@ -17,8 +17,8 @@ public static class Pieces
         go.AddComponent<Rigidbody>().isKinematic = true;
         Scene.Box(go, new Vector3(0, 0.4f, 0), new Vector3(0.8f, 0.8f, 0.8f));
         go.AddComponent<Animator>();
-        var mover = go.AddComponent<Move>();
         var enemy = go.AddComponent<T>();
+        var mover = go.AddComponent<Move>();
         Scene.Set(mover, "useInput", false);
         Scene.Set(mover, "moveDuration", 0.5f);
         Scene.Set(mover, "moveCurve", Scene.Linear());
