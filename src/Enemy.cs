@@ -500,6 +500,7 @@ public class Enemy : Wobbler, ICatchable, IActivatable
         // enemy.
         StopAllCoroutines();
         StartCoroutine(SuckedIntoDumpRoutine(dumpingSlab));
+        if (OnGetDumped != null) { OnGetDumped(); }
 
 
     }

@@ -237,6 +237,7 @@ public class MechanicsTests : SceneTest
         Assert.Null(CatchableInteractorPlayer.instance.caughtEnemy);
         Assert.Equal(1, Game.player.kills);
         Assert.True(slab.doorsClosed);
+        Assert.Contains(enemy.GetComponent<AudioSource>().played, clip => clip.name == "fall");
         Seconds(0.5f);
         var orb = Object.FindObjectOfType<EnergyOrb>();
         Assert.True(orb.flying);

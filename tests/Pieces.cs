@@ -10,7 +10,7 @@ public static class Pieces
     /// <summary>A jelly enemy that chases the player a tile at a time.</summary>
     public static JellyEnemy Enemy(int x, int z, float vision = 5f) => Enemy<JellyEnemy>(x, z, vision);
 
-    /// <summary>An enemy, or a cylinder item, on the enemy layer with its own mover.</summary>
+    /// <summary>An enemy, or a cylinder item, on the enemy layer with its own mover and sounds.</summary>
     public static T Enemy<T>(int x, int z, float vision = 5f) where T : Enemy
     {
         GameObject go = Scene.Make("Enemy " + x + "," + z, null, new Vector3(x, 0, z), 21);
@@ -30,6 +30,11 @@ public static class Pieces
         Scene.Set(enemy, "collisionCurve", new AnimationCurve(new Keyframe(0, 0), new Keyframe(0.5f, 0.5f), new Keyframe(1, 0)));
         Scene.Set(enemy, "suctionCurve", Scene.Linear());
         Scene.Set(enemy, "orbObject", Scene.Make("Orb", go.transform, new Vector3(0, 0.5f, 0)));
+        go.AddComponent<AudioSource>();
+        var sounds = go.AddComponent<EnemySoundEffects>();
+        Scene.Set(sounds, "fallingSounds", new[] { Clip("fall") });
+        Scene.Set(sounds, "caughtSounds", new[] { Clip("caught") });
+        Scene.Set(sounds, "footSteps", new[] { Clip("step") });
         var body = Scene.Make("JellyEnemy", go.transform).AddComponent<MeshRenderer>();
         body.materials = new[] { new Material(), new Material() };
         if (enemy is JellyEnemy)
