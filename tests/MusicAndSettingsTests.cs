@@ -10,7 +10,7 @@ public class MusicAndSettingsTests : SceneTest
     {
         MusicManager music = MusicManager.instance;
         Assert.Equal("Audio Player", music.name);
-        Assert.NotNull(music.musicPlayer);
+        Assert.Equal(new[] { music.nonDanger }, music.musicPlayer.played);
         Frames(1);
 
         StartArrival();
@@ -30,7 +30,7 @@ public class MusicAndSettingsTests : SceneTest
         AudioSource player = MusicManager.instance.musicPlayer;
         Seconds(0.5f);
         Assert.True(player.volume < 1f);
-        Assert.Empty(player.played);
+        Assert.Single(player.played);
 
         Seconds(1.6f);
         Assert.Same(MusicManager.instance.danger, player.clip);
@@ -38,7 +38,7 @@ public class MusicAndSettingsTests : SceneTest
 
         MusicManager.instance.CheckSwitchMusic();
         Seconds(2.5f);
-        Assert.Single(player.played);
+        Assert.Equal(new[] { MusicManager.instance.nonDanger, MusicManager.instance.danger }, player.played);
     }
 
     [Fact]

@@ -127,6 +127,8 @@ namespace UnityEngine
         public AudioClip clip;
         public bool mute;
         public float volume = 1f;
+        /// <summary>Set by a scene or prefab: the clip plays when the object wakes.</summary>
+        public bool playOnAwake;
         /// <summary>The clips played, in order.</summary>
         public List<AudioClip> played = new List<AudioClip>();
 
