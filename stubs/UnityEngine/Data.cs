@@ -1,6 +1,6 @@
-// Stand-in of the engine's data: PlayerPrefs (kept in a file in a folder a setting names),
-// JsonUtility, and the scene manager, whose build list is the plain file BuildSettings.txt shipped
-// with the scripts (one scene name a line, in build order).
+// Stand-in of the engine's data: PlayerPrefs (kept in a file in a folder a setting names, written
+// on Save and when the process ends), JsonUtility, and the scene manager, whose build list is the
+// plain file BuildSettings.txt shipped with the scripts (one scene name a line, in build order).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,6 +13,7 @@ namespace UnityEngine
     public static class PlayerPrefs
     {
         static Dictionary<string, JsonElement> values;
+        static bool changed;
         static string folderPath = Environment.GetEnvironmentVariable("PLAYERPREFS_DIR") ??
             Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "unity-standin");
 
@@ -20,7 +21,13 @@ namespace UnityEngine
         public static string folder
         {
             get { return folderPath; }
-            set { folderPath = value; values = null; }
+            set { folderPath = value; values = null; changed = false; }
+        }
+
+        /// <summary>As the engine does on quit, what was set and not saved is written when the process ends.</summary>
+        static PlayerPrefs()
+        {
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => { if (changed) Save(); };
         }
 
         static string FilePath => Path.Combine(folderPath, "playerprefs.json");
@@ -39,7 +46,11 @@ namespace UnityEngine
             }
         }
 
-        static void Set(string key, object value) { Values[key] = JsonSerializer.SerializeToElement(value); }
+        static void Set(string key, object value)
+        {
+            Values[key] = JsonSerializer.SerializeToElement(value);
+            changed = true;
+        }
 
         public static int GetInt(string key, int defaultValue = 0) =>
             Values.TryGetValue(key, out JsonElement e) && e.ValueKind == JsonValueKind.Number && e.TryGetInt32(out int v) ? v : defaultValue;
@@ -58,6 +69,7 @@ namespace UnityEngine
         {
             Directory.CreateDirectory(folderPath);
             File.WriteAllText(FilePath, JsonSerializer.Serialize(Values));
+            changed = false;
         }
     }
 
