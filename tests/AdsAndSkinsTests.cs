@@ -79,6 +79,8 @@ public class AdsAndSkinsTests : SceneTest
         Assert.EndsWith("wear\n\nA mustache", panel.GetComponentInChildren<Text>().text);
         Assert.Same(Resources.Load<GameInfo_SO>("GameInfo_SO").sprite_mustache, GameObject.Find("Skin Image").GetComponent<Image>().sprite);
         Assert.Equal(1, PlayerPrefs.GetInt("Obtained A mustache"));
+        Assert.Equal("Equip", Text("EquipText"));
+        Assert.Equal("No thanks", Text("NoEquipText"));
         Object.Destroy(panel.gameObject);
         Frames(1);
 
