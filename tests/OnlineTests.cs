@@ -186,6 +186,7 @@ public class OnlineTests : SceneTest
         status.text = "";
         poster.StartCoroutine(poster.PostRQ(101, 8, 2f, 9900));
         Wait(() => status.text == "Success!");
+        Settle();
         bool told = false;
         HighscoreManager.instance.OnReturnFromServer += () => told = true;
 
