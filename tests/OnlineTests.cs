@@ -42,14 +42,14 @@ public class OnlineTests : SceneTest
         Assert.True(done());
     }
 
-    /// <summary>Runs frames for a fifth of a second, so the requests in flight are answered.</summary>
-    static void Settle()
+    /// <summary>Logs out and waits for the server's answer, which clears the session again when it comes.</summary>
+    static void LogOut()
     {
-        for (int i = 0; i < 100; i++)
-        {
-            EngineHost.Frame();
-            System.Threading.Thread.Sleep(2);
-        }
+        string said = null;
+        Auth.instance.responseText += text => said = text;
+        Auth.Logout();
+        Assert.False(Auth.online);
+        Wait(() => said == "Logout success.");
     }
 
     static Login MakeLogin(string user, string password, bool remember, out Text status)
@@ -162,10 +162,8 @@ public class OnlineTests : SceneTest
         SignIn("alice", "secret");
         string session = Auth._session;
 
-        Auth.Logout();
+        LogOut();
 
-        Assert.False(Auth.online);
-        Settle();
         Auth._session = session;
         Auth.username = "alice";
         var poster = Poster(out Text status);
@@ -177,21 +175,22 @@ public class OnlineTests : SceneTest
     public void ForceRefreshFillsTheTableAndRefreshWaitsThirtySeconds()
     {
         StartServer();
+        int tables = 0;
+        HighscoreManager.instance.OnReturnFromServer += () => tables++;
         SignIn("bob", "hunter2");
         var poster = Poster(out Text status);
         poster.StartCoroutine(poster.PostRQ(101, 10, 5f, 9850));
         Wait(() => status.text == "Success!");
-        Auth.Logout();
+        LogOut();
         SignIn("alice", "secret");
         status.text = "";
         poster.StartCoroutine(poster.PostRQ(101, 8, 2f, 9900));
         Wait(() => status.text == "Success!");
-        Settle();
-        bool told = false;
-        HighscoreManager.instance.OnReturnFromServer += () => told = true;
+        // Each login and each publish asked for the table: those answers are in before the forced one.
+        Wait(() => tables == 4);
 
         HighscoreManager.ForceRefresh();
-        Wait(() => told);
+        Wait(() => tables == 5);
 
         Level.LevelInfo level = LevelList.level[101];
         Assert.Equal(new[] { "alice", "bob" }, level.highscores.ConvertAll(e => e.username));
@@ -199,14 +198,12 @@ public class OnlineTests : SceneTest
         Assert.Equal(9900, level.myscore.score);
         Assert.Equal(0, LevelList.level[102].myscore.score);
 
-        Settle();
-        told = false;
         HighscoreManager.Refresh();
         Frames(30);
-        Assert.False(told);
+        Assert.Equal(5, tables);
         Seconds(30f);
         HighscoreManager.Refresh();
-        Wait(() => told);
+        Wait(() => tables == 6);
     }
 
     [Theory]
