@@ -17,6 +17,7 @@ public static class Pieces
         go.AddComponent<Rigidbody>().isKinematic = true;
         Scene.Box(go, new Vector3(0, 0.4f, 0), new Vector3(0.8f, 0.8f, 0.8f));
         go.AddComponent<Animator>();
+        // The enemy comes before its mover, so its Update chooses each step's input first.
         var enemy = go.AddComponent<T>();
         var mover = go.AddComponent<Move>();
         Scene.Set(mover, "useInput", false);
