@@ -158,7 +158,7 @@ namespace UnityEngine
             return found;
         }
 
-        /// <summary>Sweeps an upright box; boxes it starts in are not hit.</summary>
+        /// <summary>Sweeps an upright box; boxes it starts in or touches are not hit.</summary>
         public static bool BoxCast(Vector3 center, Vector3 halfExtents, Vector3 direction, out RaycastHit hitInfo, Quaternion orientation, float maxDistance, int layerMask)
         {
             hitInfo = default;
