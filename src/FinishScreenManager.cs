@@ -100,6 +100,14 @@ public class FinishScreenManager : MonoBehaviour
         Activate();
     }
 
+    /// <summary>
+    /// Unsubscribes so the long-lived manager does not refresh a destroyed finish screen.
+    /// </summary>
+    private void OnDestroy()
+    {
+        HighscoreManager.instance.OnReturnFromServer -= RefreshInfo;
+    }
+
     public void Activate()
     {
         FadeIn();

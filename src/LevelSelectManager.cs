@@ -47,6 +47,14 @@ public class LevelSelectManager : MonoBehaviour
     }
 
     /// <summary>
+    /// Unsubscribes so the long-lived manager does not redraw the table of a destroyed list.
+    /// </summary>
+    private void OnDestroy()
+    {
+        HighscoreManager.instance.OnReturnFromServer -= OnHighscoreUpdate;
+    }
+
+    /// <summary>
     /// Waits one frame so the layout group places the buttons once, then turns it off so it stops
     /// relayouting.
     /// </summary>

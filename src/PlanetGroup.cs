@@ -126,6 +126,11 @@ public class PlanetGroup : MonoBehaviour {
 		HighscoreManager.ForceRefresh ();
 	}
 
+	// Unsubscribes so the long-lived manager does not fill the table of a destroyed level select.
+	void OnDestroy() {
+		HighscoreManager.instance.OnReturnFromServer -= HighscoreResponse;
+	}
+
 	private void HighscoreResponse() {
 		levelSelected %= planetCount;
 		HighscoresFill(planets[levelSelected].levelId);

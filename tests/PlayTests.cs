@@ -173,6 +173,7 @@ public class PlayTests : SceneTest
         Seconds(1.6f);
 
         Assert.Equal(scene, SceneManager.GetActiveScene().name);
+        Assert.False(GoneObjectListensForHighscores());
     }
 
     [Fact]

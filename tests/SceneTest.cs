@@ -46,6 +46,10 @@ public abstract class SceneTest : IDisposable
         Until(() => Game.gameState == Game.GameState.RoundStarted);
     }
 
+    /// <summary>Whether an object that is gone still listens for the highscores' answer.</summary>
+    protected static bool GoneObjectListensForHighscores() =>
+        Array.Exists(HighscoreManager.instance.OnReturnFromServer?.GetInvocationList() ?? new Delegate[0], d => d.Target is UnityEngine.Object o && !o);
+
     protected static Vector3 PlayerTile()
     {
         Vector3 p = Game.player.transform.position;
