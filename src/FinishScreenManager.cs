@@ -147,7 +147,7 @@ public class FinishScreenManager : MonoBehaviour
     {
         btnMainMenu.interactable = enable;
         btnPlayAgain.interactable = enable;
-        btnNextLevel.interactable = enable;
+        btnNextLevel.interactable = enable && LevelManager.instance.levelIndex != Level.Levelindex.Level10;
         btnLogout.interactable = enable;
     }
 

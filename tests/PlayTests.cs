@@ -177,6 +177,23 @@ public class PlayTests : SceneTest
     }
 
     [Fact]
+    public void OnTheLastLevelNextLevelStaysDisabled()
+    {
+        Load(() =>
+        {
+            Scene.Arrival();
+            LevelManager.instance.levelIndex = Level.Levelindex.Level10;
+        });
+        Until(() => Game.gameState == Game.GameState.RoundStarted);
+        FinishScreenManager finish = Finish(load: false);
+
+        finish.EnableNavigationButtons();
+
+        Assert.False(((Button)Scene.Get(finish, "btnNextLevel")).interactable);
+        Assert.True(((Button)Scene.Get(finish, "btnPlayAgain")).interactable);
+    }
+
+    [Fact]
     public void TheCameraBlendsBetweenProximityPointsAndGoesToADeathCamera()
     {
         StartArrival();
