@@ -53,9 +53,12 @@ public class MusicManager : MonoBehaviour
 
     MusicType currentMusicType;
     Coroutine switchRoutine;
+    float musicVolume;
     
     void Awake()
 	{
+        // The volume the fades come back to, whatever volume a stopped fade left.
+        musicVolume = musicPlayer.volume;
     }
 
     void Start ()
@@ -87,7 +90,7 @@ public class MusicManager : MonoBehaviour
     public void CheckSwitchMusic()
     {
         // Stopping the running fade keeps two fades from fighting over the volume. The next fade
-        // starts from wherever the volume was left.
+        // starts from wherever the volume was left and comes back to the full volume.
         if (switchRoutine != null)
         {
             StopCoroutine(switchRoutine);
@@ -108,9 +111,10 @@ public class MusicManager : MonoBehaviour
 
     IEnumerator SwitchMusicRoutine(MusicType newMusic)
     {
-        // currentMusicType changes only after the fade-in completes. It starts as NonDangerous.
+        // currentMusicType changes when the new clip starts. It starts as NonDangerous.
         if (currentMusicType == newMusic)
         {            
+            musicPlayer.volume = musicVolume;
             yield break;
         }
 
@@ -149,17 +153,16 @@ public class MusicManager : MonoBehaviour
         //Override and play
         musicPlayer.clip = newClip;
         musicPlayer.Play();
+        currentMusicType = newMusic;
 
         //Fade in
         timer = 0;        
         while (timer < fadeDuration)
         {
             timer += Time.deltaTime;
-            musicPlayer.volume = Mathf.Lerp(0, lastVolume, timer / fadeDuration);
+            musicPlayer.volume = Mathf.Lerp(0, musicVolume, timer / fadeDuration);
             yield return null;
         }
-
-        currentMusicType = newMusic;        
     }
 
     void Update ()

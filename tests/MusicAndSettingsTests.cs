@@ -42,6 +42,29 @@ public class MusicAndSettingsTests : SceneTest
     }
 
     [Fact]
+    public void ASwitchAskedForDuringAFadeEndsOnTheMusicAskedForAtFullVolume()
+    {
+        Load(() =>
+        {
+            Scene.Arrival();
+            LevelManager.instance.musicType = MusicManager.MusicType.Dangerous;
+        });
+        AudioSource player = MusicManager.instance.musicPlayer;
+        Seconds(0.5f);
+        Game.RestartImmediately(false);
+        Seconds(2.5f);
+        Assert.Same(MusicManager.instance.danger, player.clip);
+        Assert.Equal(1f, player.volume, 3);
+
+        MusicManager.instance.SwitchMusic(MusicManager.MusicType.NonDangerous);
+        Seconds(1.5f);
+        MusicManager.instance.CheckSwitchMusic();
+        Seconds(2.5f);
+        Assert.Same(MusicManager.instance.danger, player.clip);
+        Assert.Equal(1f, player.volume, 3);
+    }
+
+    [Fact]
     public void StoredMuteSettingsApply()
     {
         PlayerPrefs.SetInt("music", 1);
