@@ -28,7 +28,7 @@ public class Login : MonoBehaviour {
 			}
 			if (rememberToggle.isOn) {
 				PlayerPrefs.SetString("username", usernameField.text);
-				PlayerPrefs.SetString("password", passwordField.text);
+				PlayerPrefs.SetString("password", string.Empty);
 				PlayerPrefs.SetInt("rememberLogin", 1);
 			} else {
 				PlayerPrefs.SetString("username", string.Empty);

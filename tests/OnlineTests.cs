@@ -107,6 +107,7 @@ public class OnlineTests : SceneTest
         Assert.True(Auth.online);
         Assert.StartsWith("session=", Auth._session);
         Assert.Equal("alice", PlayerPrefs.GetString("username"));
+        Assert.Equal("", PlayerPrefs.GetString("password"));
         Assert.Equal(1, PlayerPrefs.GetInt("rememberLogin"));
         Assert.Equal(0f, ((CanvasGroup)Scene.Get(finish, "loginbox")).alpha);
         Wait(() => LevelList.level[101].myscore != null);
