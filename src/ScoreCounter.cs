@@ -107,7 +107,7 @@ public class ScoreCounter : MonoBehaviour
     }
 
     /// <summary>
-    /// myscore is used here without a null check.
+    /// A level with no personal entry yet is left to the highscore refresh that follows the post.
     /// </summary>
     public void PostFix()
     {
@@ -116,7 +116,7 @@ public class ScoreCounter : MonoBehaviour
         {
             Highscores.Entry myscore = levelInfo.myscore;
             int score = LevelManager.instance.CalculateScore();
-            if (score > myscore.score)
+            if (myscore != null && score > myscore.score)
             {
                 myscore.score = score;
                 myscore.timer = LevelManager.instance.timer;

@@ -127,6 +127,25 @@ public class OnlineTests : SceneTest
     }
 
     [Fact]
+    public void APublishForALevelWithNoPersonalEntryYetRefreshesTheTable()
+    {
+        StartServer();
+        StartArrival();
+        Program.Play("right");
+        Program.Play("right");
+        Until(() => FinishScreenManager.instance != null);
+        SignIn("alice", "secret");
+        Wait(() => LevelList.level[101].myscore != null);
+        LevelList.level[101].myscore = null;
+
+        FinishScreenManager.instance.SubmitScore();
+
+        Wait(() => LevelList.level[101].myscore != null);
+        Assert.Equal(LevelManager.instance.CalculateScore(), LevelList.level[101].myscore.score);
+        Assert.Equal("Success!", Status(FinishScreenManager.instance.GetComponent<PublishScore>()).text);
+    }
+
+    [Fact]
     public void AnUnrememberedLoginClearsTheStoredOne()
     {
         StartServer();
