@@ -73,7 +73,7 @@ public class PublishScore : MonoBehaviour {
 				PostedScore();
 			}
 		}
-		
+		www.Dispose();
 	}
 
 }
