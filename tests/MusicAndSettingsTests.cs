@@ -19,8 +19,8 @@ public class MusicAndSettingsTests : SceneTest
         Assert.True(music);
     }
 
-    [Fact]
-    public void TheLevelsMusicTypeFadesInOnce()
+    /// <summary>Loads the example's level with dangerous music; returns the music player's source.</summary>
+    static AudioSource DangerousLevel()
     {
         Load(() =>
         {
@@ -28,6 +28,13 @@ public class MusicAndSettingsTests : SceneTest
             LevelManager.instance.musicType = MusicManager.MusicType.Dangerous;
         });
         AudioSource player = MusicManager.instance.musicPlayer;
+        return player;
+    }
+
+    [Fact]
+    public void TheLevelsMusicTypeFadesInOnce()
+    {
+        AudioSource player = DangerousLevel();
         Seconds(0.5f);
         Assert.True(player.volume < 1f);
         Assert.Single(player.played);
@@ -44,12 +51,7 @@ public class MusicAndSettingsTests : SceneTest
     [Fact]
     public void ASwitchAskedForDuringAFadeEndsOnTheMusicAskedForAtFullVolume()
     {
-        Load(() =>
-        {
-            Scene.Arrival();
-            LevelManager.instance.musicType = MusicManager.MusicType.Dangerous;
-        });
-        AudioSource player = MusicManager.instance.musicPlayer;
+        AudioSource player = DangerousLevel();
         Seconds(0.5f);
         Game.RestartImmediately(false);
         Seconds(2.5f);

@@ -91,12 +91,7 @@ public class OnlineTests : SceneTest
     public void LoginFromTheFinishScreenThenPublish()
     {
         StartServer();
-        StartArrival();
-        Program.Play("right");
-        Program.Play("right");
-        Until(() => FinishScreenManager.instance != null);
-        Seconds(5f);
-        FinishScreenManager finish = FinishScreenManager.instance;
+        FinishScreenManager finish = Finish();
         finish.LoginShow();
 
         Login login = MakeLogin("alice", "secret", true, out Text status);
@@ -130,19 +125,16 @@ public class OnlineTests : SceneTest
     public void APublishForALevelWithNoPersonalEntryYetRefreshesTheTable()
     {
         StartServer();
-        StartArrival();
-        Program.Play("right");
-        Program.Play("right");
-        Until(() => FinishScreenManager.instance != null);
+        FinishScreenManager finish = Finish();
         SignIn("alice", "secret");
         Wait(() => LevelList.level[101].myscore != null);
         LevelList.level[101].myscore = null;
 
-        FinishScreenManager.instance.SubmitScore();
+        finish.SubmitScore();
 
         Wait(() => LevelList.level[101].myscore != null);
         Assert.Equal(LevelManager.instance.CalculateScore(), LevelList.level[101].myscore.score);
-        Assert.Equal("Success!", Status(FinishScreenManager.instance.GetComponent<PublishScore>()).text);
+        Assert.Equal("Success!", Status(finish.GetComponent<PublishScore>()).text);
     }
 
     [Fact]

@@ -115,18 +115,6 @@ public class PlayTests : SceneTest
         Assert.Empty(EngineHost.exceptions);
     }
 
-    /// <summary>Rolls right twice onto the radioactive cube, which comes in with the hole down, and waits for the finish screen to count.</summary>
-    static FinishScreenManager Finish(bool load = true)
-    {
-        if (load) StartArrival();
-        Program.Play("right");
-        Program.Play("right");
-        Assert.Equal(Game.GameState.FinishLevel, Game.gameState);
-        Until(() => FinishScreenManager.instance != null);
-        Seconds(5f);
-        return FinishScreenManager.instance;
-    }
-
     static string Column(string column) =>
         ((Text[])Scene.Get(FinishScreenManager.instance.GetComponent<ScoreCounter>(), column))[1].text;
 

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using UnityEngine;
+using Xunit;
 
 /// <summary>A clean world for each test: no objects, fresh PlayerPrefs, the game's statics as at launch.</summary>
 public abstract class SceneTest : IDisposable
@@ -44,6 +45,18 @@ public abstract class SceneTest : IDisposable
     {
         Scene.Load("JellyLand1");
         Until(() => Game.gameState == Game.GameState.RoundStarted);
+    }
+
+    /// <summary>Rolls right twice onto the radioactive cube, which comes in with the hole down, and waits for the finish screen to count.</summary>
+    protected static FinishScreenManager Finish(bool load = true)
+    {
+        if (load) StartArrival();
+        Program.Play("right");
+        Program.Play("right");
+        Assert.Equal(Game.GameState.FinishLevel, Game.gameState);
+        Until(() => FinishScreenManager.instance != null);
+        Seconds(5f);
+        return FinishScreenManager.instance;
     }
 
     /// <summary>Whether an object that is gone still listens for the highscores' answer.</summary>
