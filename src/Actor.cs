@@ -38,6 +38,8 @@ public class Actor : MonoBehaviour
     Coroutine fallRoutine;
     Coroutine roundingRoutine;
     Coroutine fadeTrailRoutine;
+    List<Collider> ignoredColliders = new List<Collider>( );
+    List<int> prevColliderLayers = new List<int>( );
 
     public Action<Transform> OnRoundedRotationEnd;
 
@@ -126,6 +128,16 @@ public class Actor : MonoBehaviour
         {
             StopCoroutine( fallRoutine );
         }
+        // A fall stopped midway gives back the ground colliders it still ignores.
+        if( falling )
+        {
+            for( int i = 0; i < ignoredColliders.Count; i++ )
+            {
+                Physics.IgnoreCollision( GetComponent<Collider>( ), ignoredColliders[i], false );
+                ignoredColliders[i].gameObject.layer = prevColliderLayers[i];
+            }
+        }
+        falling = false;
     }
 
     IEnumerator FallRoutine( float moveDuration, bool fakeFallingInStart = true )
@@ -141,8 +153,8 @@ public class Actor : MonoBehaviour
         // finds ground within about 0.01 below the pivot's level.
         Physics.Raycast( transform.position + transform.up * 0.5f * transform.localScale.y, Vector3.down, out hit, 0.51f, gameInfo.walkableMask );
 
-        List<Collider> ignoredColliders = new List<Collider>( );
-        List<int> prevColliderLayers = new List<int>( );
+        ignoredColliders = new List<Collider>( );
+        prevColliderLayers = new List<int>( );
 
         bool resetIgnore = false;
         // Only a Player ignores the ground it stands on at launch, so it can leave that ground

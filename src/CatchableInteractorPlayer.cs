@@ -74,6 +74,9 @@ public class CatchableInteractorPlayer : CatchableInteractor {
 			//Check the catchable is close enough to the player
 			//clamp the height, so only x / z matters
 
+			if ((touchingCatchables[i] as Actor) == null)
+				continue;
+
 			Vector3 playerPos = Game.player.transform.position;
 			Vector3 catcherPos = (touchingCatchables[i] as Actor).transform.position;
 

@@ -56,6 +56,17 @@ public class Enemy : Wobbler, ICatchable, IActivatable
         
     }
 
+    protected override void OnDestroy()
+    {
+        base.OnDestroy();
+        // The water and the level manager outlive an enemy destroyed on a dump.
+        if (Water.instance != null)
+        {
+            Water.instance.OnEnterWater -= OnEnterWater;
+        }
+        LevelManager.instance.OnLandAfterPunched -= EventOnLandAfterPunched;
+    }
+
     void EventOnLandAfterPunched(Transform inObj)
     {
         // The event fires for every punched object, so only react when this enemy is the one that
@@ -433,8 +444,8 @@ public class Enemy : Wobbler, ICatchable, IActivatable
                 RaycastHit rayHit;
                 Physics.Raycast(rayStartPos, Vector3.down, out rayHit, searchDistance, gameInfo.cylinderItemMask);
                 // A cylinder item found underneath counts as ground and marks the trap as stacked
-                // on it; the second raycast below can overwrite rayHit, so the snapped height
-                // comes from whichever cast ran last.
+                // on it; ground found by the second raycast below takes its place as the snap
+                // height.
                 if (rayHit.transform != null)
                 {
                     print("Found " + rayHit.transform.name);
@@ -443,10 +454,12 @@ public class Enemy : Wobbler, ICatchable, IActivatable
                     gameObject.layer = 0;
                 }
 
-                Physics.Raycast(rayStartPos, Vector3.down, out rayHit, searchDistance, gameInfo.enemyDumpedFallRays);
+                RaycastHit groundHit;
+                Physics.Raycast(rayStartPos, Vector3.down, out groundHit, searchDistance, gameInfo.enemyDumpedFallRays);
                 Debug.DrawRay(rayStartPos, Vector3.down * searchDistance, Color.red);
-                if (rayHit.transform != null)
+                if (groundHit.transform != null)
                 {
+                    rayHit = groundHit;
                     hitGround = true;
                 }
 

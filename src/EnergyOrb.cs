@@ -65,7 +65,7 @@ public class EnergyOrb : Collectible, ISquashable
                 endPos = gate.getOrbSlotPos;
             }
 
-            animator.CrossFade("OrbIdle", 0.5f);
+            if (animator != null) animator.CrossFade("OrbIdle", 0.5f);
 
             float flyTimer = 0.0f;
             while (flyTimer < flyDuration)

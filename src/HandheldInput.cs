@@ -117,13 +117,13 @@ public class HandheldInput : AbstractInput
 					}
 					break;
 				case TouchPhase.Ended:
+				case TouchPhase.Canceled:
 					lastXDir = 0;
 					lastYDir = 0;
 					x = 0;
 					y = 0;
 					Debug.LogError(swipeDir.ToString());
 					break;
-				case TouchPhase.Canceled:
 				default:
 					break;
 			}

@@ -89,7 +89,7 @@ public class RadioactiveCube : Collectible, ISquashable
         PushableCube pc = col.GetComponent<PushableCube>();
         if (pc != null)
         {
-            RestoreSquashed(pc.gameObject);
+            RestoreSquashed(gameObject);
         }
     }
 

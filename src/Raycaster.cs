@@ -32,8 +32,10 @@ public class Raycaster : MonoBehaviour {
 		var endPos = startPos + totalLength;
 		var ray = new Ray(startPos, totalLength);
 
-		if (Physics.Raycast(ray, out rayHit, totalLength.magnitude, newLayerMask)) {
+		RaycastHit newRayHit;
+		if (Physics.Raycast(ray, out newRayHit, totalLength.magnitude, newLayerMask)) {
 			hit = true;
+			rayHit = newRayHit;
 		} else {
 			foreach(QuackRay ray2 in quackRay.chain) {
 				RaycastRecursive(ray2, endPos, newLayerMask );
@@ -46,6 +48,8 @@ public class Raycaster : MonoBehaviour {
 	}
 
 	public bool Raycast(LayerMask newLayerMask) {
+		hit = false;
+		rayHit = new RaycastHit();
 		foreach(QuackRay ray in rays) {
 			RaycastRecursive(ray, transform.position, newLayerMask );
 		}
@@ -53,12 +57,16 @@ public class Raycaster : MonoBehaviour {
 	}
 
 	public bool Raycast() {
+		hit = false;
+		rayHit = new RaycastHit();
 		foreach(QuackRay ray in rays) {
 			RaycastRecursive(ray, transform.position, layerMask );
 		}
 		return hit;
 	}
 	public bool Raycast(out RaycastHit foundRayHit) {
+		hit = false;
+		rayHit = new RaycastHit();
 		foreach(QuackRay ray in rays) {
 			RaycastRecursive(ray, transform.position, layerMask );
 		}
@@ -67,6 +75,8 @@ public class Raycaster : MonoBehaviour {
 	}
 
 	public bool Raycast(out RaycastHit foundRayHit, LayerMask newLayerMask) {
+		hit = false;
+		rayHit = new RaycastHit();
 		foreach(QuackRay ray in rays) {
 			RaycastRecursive(ray, transform.position, newLayerMask );
 		}

@@ -41,7 +41,7 @@ public class WaterDeathEffect : MonoBehaviour
         {
             timer += Time.deltaTime;
             float effect = Mathf.Lerp(0f, endValue, timer / duration);
-            mat.SetFloat(id, effect);
+            if (mat != null) mat.SetFloat(id, effect);
             // Update writes the fields to the material each frame as well.
             value(effect);
             yield return null;
@@ -53,6 +53,7 @@ public class WaterDeathEffect : MonoBehaviour
     private void OnDisable()
     {
         // Resets the material so it does not keep the effect after the component is disabled.
+        if (mat == null) return;
         mat.SetFloat(waterEffectID, 0f);
         mat.SetFloat(fadeID, 0f);
     }
@@ -65,7 +66,8 @@ public class WaterDeathEffect : MonoBehaviour
             Run();
         }
 
-        // The fields drive the material every frame, in edit mode too.
+        // The fields drive the material every frame, in edit mode too, when one is assigned.
+        if (mat == null) return;
         mat.SetFloat(waterEffectID, waterEffect);
         mat.SetFloat(fadeID, fadeEffect);
     }

@@ -44,6 +44,13 @@ public class MechanicsTests : SceneTest
         Assert.Equal(19, cube.gameObject.layer);
         Assert.Contains(cube.pushedClip, MusicManager.instance.soundFXPlayer.played);
         Assert.Empty(EngineHost.exceptions);
+
+        // The cube came to rest over the radioactive cube, squashing it until it is pushed off.
+        Animator squashed = RadioactiveCube.instance.GetComponent<Animator>();
+        Assert.Equal("RadioactiveCubeSquash", squashed.state);
+        Program.Play("right");
+        Assert.Equal(new Vector3(3, 0, 0), cube.transform.position);
+        Assert.Equal("RadioactiveCubeRestoreSquash", squashed.state);
     }
 
     [Theory]
@@ -211,7 +218,7 @@ public class MechanicsTests : SceneTest
 
     // ---- J7 dumping, orbs and the gate ---------------------------------------------------------
 
-    static JellyEnemy CatchAndDump(bool doorsClosed, bool deleteOnDump, out Gate gate, out DumpingSlab slab)
+    static JellyEnemy CatchAndDump(bool doorsClosed, bool deleteOnDump, out Gate gate, out DumpingSlab slab, float pit = -1f, System.Action more = null)
     {
         JellyEnemy enemy = null;
         Gate g = null;
@@ -219,8 +226,9 @@ public class MechanicsTests : SceneTest
         Round(() => Lane(() =>
         {
             enemy = Live(Pieces.Enemy(0, 2, vision: 0f));
-            s = Live(Pieces.Slab(0, 4, deleteOnDump));
+            s = Live(Pieces.Slab(0, 4, deleteOnDump, pit));
             g = Live(Pieces.Gate(3, 1, 1));
+            more?.Invoke();
         }));
         if (doorsClosed) s.CloseDoors(0f);
         gate = g;
@@ -252,7 +260,74 @@ public class MechanicsTests : SceneTest
         Assert.Contains(gate.GetComponent<AudioSource>().played, clip => clip.name == "door");
         Seconds(2f);
         Assert.False(gate.GetComponent<Collider>().enabled);
+        Assert.False(enemy.falling);
         Assert.Empty(EngineHost.exceptions);
+    }
+
+    [Fact]
+    public void AnOrbWithoutAnAnimatorStillFliesIntoTheGate()
+    {
+        GameInfo_SO info = Resources.Load<GameInfo_SO>("GameInfo_SO");
+        GameObject animatedOrb = info.orbPrefab;
+        try
+        {
+            CatchAndDump(false, false, out Gate gate, out _, more: () =>
+            {
+                GameObject plainOrb = Scene.Make("Plain Orb", null, Vector3.zero, 10);
+                Scene.Box(plainOrb, new Vector3(0, 0.5f, 0), new Vector3(0.5f, 0.5f, 0.5f), true);
+                plainOrb.AddComponent<MeshRenderer>();
+                plainOrb.AddComponent<EnergyOrb>();
+                info.orbPrefab = EngineHost.MakePrefab(plainOrb);
+                info.orbPrefab.SetActive(true);
+            });
+            Seconds(5.5f);
+
+            Assert.Equal(1, gate.orbsCollected);
+            Assert.False(Object.FindObjectOfType<EnergyOrb>().flying);
+            Assert.Empty(EngineHost.exceptions);
+        }
+        finally
+        {
+            info.orbPrefab = animatedOrb;
+        }
+    }
+
+    [Fact]
+    public void ADumpCheckOfSeveralRaysDumpsOnTheSlabItsFirstRayFinds()
+    {
+        CatchAndDump(false, false, out _, out _, more: () =>
+        {
+            foreach (Raycaster check in new[] { Game.player.getTopDumpCheck, Game.player.getBottomDumpCheck })
+                check.rays = new[] { check.rays[0], Scene.Ray(Vector3.zero, new Vector3(0, 0.1f, 0)) };
+        });
+        Assert.Null(CatchableInteractorPlayer.instance.caughtEnemy);
+        Assert.Equal(1, Game.player.kills);
+
+        // The slab this frame's cast found is no answer to a cast for enemies.
+        Raycaster dumpCheck = Game.player.RaycasterToUse(Player.RaycasterType.Dump);
+        Assert.True(dumpCheck.Raycast());
+        Assert.False(dumpCheck.Raycast(out RaycastHit enemyHit, Scene.Layers(21)));
+    }
+
+    [Fact]
+    public void ADumpedEnemyLandingOnACylinderItemInThePitStandsOnIt()
+    {
+        // The item stands on a plate a little way down a deep pit; the enemy's box is centred on its pivot.
+        JellyEnemy enemy = CatchAndDump(false, false, out _, out _, pit: -5f, more: () =>
+        {
+            var box = Object.FindObjectOfType<JellyEnemy>().GetComponent<BoxCollider>();
+            box.center = Vector3.zero;
+            box.size = new Vector3(0.8f, 1.2f, 0.8f);
+            CylinderItem item = Pieces.Enemy<CylinderItem>(0, 4, vision: 0f);
+            item.transform.position = new Vector3(0, -2.8f, 4);
+            GameObject plate = Scene.Make("Plate", null, new Vector3(0, -2.8f, 4), 11);
+            Scene.Box(plate, new Vector3(0, -0.05f, 0), new Vector3(1, 0.1f, 1));
+            Scene.Activate(item.gameObject, plate);
+        });
+        Seconds(2f);
+
+        Assert.NotNull(enemy.GetComponent<CylinderTrap>());
+        Assert.Equal(-2f, enemy.transform.position.y, 2);
     }
 
     [Fact]
@@ -282,6 +357,7 @@ public class MechanicsTests : SceneTest
         JellyEnemy enemy = CatchAndDump(false, true, out _, out _);
         Seconds(1f);
         Assert.True(enemy == null);
+        Assert.False(GoneObjectListens(LevelManager.instance.OnLandAfterPunched));
     }
 
     [Fact]
@@ -476,12 +552,15 @@ public class MechanicsTests : SceneTest
 
     // ---- J11 water -----------------------------------------------------------------------------
 
-    [Fact]
-    public void ThePlayerDriftingFromTheWaterlineDrownsAndTheLevelRestarts()
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void ThePlayerDriftingFromTheWaterlineDrownsAndTheLevelRestarts(bool effectMaterial)
     {
         Round(() => Live(Pieces.Water(new Vector3(0, -1, -3), new Vector3(3, 5, 3))));
         Player player = Game.player;
         var effect = Object.FindObjectOfType<WaterDeathEffect>();
+        if (!effectMaterial) Scene.Set(effect, "mat", null);
 
         Program.Play("down");
         Roll("Vertical", -1);
@@ -493,6 +572,7 @@ public class MechanicsTests : SceneTest
         Assert.True(effect.waterEffect > 0.1f);
         Seconds(1.5f);
         Assert.NotSame(player, Game.player);
+        Assert.Empty(EngineHost.exceptions);
     }
 
     [Fact]

@@ -122,7 +122,7 @@ public class MenuTests : SceneTest
         Seconds(1.6f);
         Assert.Equal("JellyLand2", SceneManager.GetActiveScene().name);
         Assert.True(LevelManager.firstTimeEntering);
-        Assert.False(GoneObjectListensForHighscores());
+        Assert.False(GoneObjectListens(HighscoreManager.instance.OnReturnFromServer));
     }
 
     [Fact]
@@ -308,7 +308,7 @@ public class MenuTests : SceneTest
         manager.PlayButtonPressed();
         Frames(1);
         Assert.Equal("JellyLand3", SceneManager.GetActiveScene().name);
-        Assert.False(GoneObjectListensForHighscores());
+        Assert.False(GoneObjectListens(HighscoreManager.instance.OnReturnFromServer));
     }
 
     [Fact]

@@ -128,9 +128,10 @@ public class MusicAndSettingsTests : SceneTest
     }
 
     [Theory]
-    [InlineData(true, 0, 2)]
-    [InlineData(false, 1, 1)]
-    public void ContinuousInputIsStoredAndHeldSwipesRepeat(bool on, int stored, int steps)
+    [InlineData(true, 0, 2, TouchPhase.Stationary)]
+    [InlineData(false, 1, 1, TouchPhase.Stationary)]
+    [InlineData(true, 0, 1, TouchPhase.Canceled)]
+    public void ContinuousInputIsStoredAndHeldSwipesRepeatUntilCanceled(bool on, int stored, int steps, TouchPhase held)
     {
         Settings settings = MakeSettings(out _, out _, out _);
         settings.SetContinuousInput(on);
@@ -142,7 +143,12 @@ public class MusicAndSettingsTests : SceneTest
         Frames(1);
         Input.SetTouches(new Touch { position = new Vector2(150, 100), phase = TouchPhase.Moved });
         Frames(1);
-        Input.SetTouches(new Touch { position = new Vector2(150, 100), phase = TouchPhase.Stationary });
+        Input.SetTouches(new Touch { position = new Vector2(150, 100), phase = held });
+        if (held == TouchPhase.Canceled)
+        {
+            Frames(1);
+            Input.SetTouches();
+        }
         Seconds(0.45f);
 
         Assert.Equal(steps, LevelManager.instance.steps);

@@ -79,8 +79,8 @@ public static class Pieces
         return spawner;
     }
 
-    /// <summary>A dumping slab: a plate over a hole one deep, with its doors on child 0.</summary>
-    public static DumpingSlab Slab(int x, int z, bool deleteOnDump)
+    /// <summary>A dumping slab: a plate over a hole, one deep unless a deeper pit is given, with its doors on child 0.</summary>
+    public static DumpingSlab Slab(int x, int z, bool deleteOnDump, float pit = -1f)
     {
         GameObject go = Scene.Make("Dumping Slab", null, new Vector3(x, 0, z), 11);
         Scene.Box(go, new Vector3(0, -0.05f, 0), new Vector3(1, 0.1f, 1));
@@ -91,7 +91,7 @@ public static class Pieces
         slab.deleteOnDump = deleteOnDump;
         Scene.Set(slab, "dumpSounds", new[] { Clip("dump") });
         Scene.Set(slab, "coinSounds", new[] { Clip("coin") });
-        Scene.Activate(Scene.Floor(x, z, -1f));
+        Scene.Activate(Scene.Floor(x, z, pit));
         return slab;
     }
 

@@ -161,7 +161,7 @@ public class PlayTests : SceneTest
         Seconds(1.6f);
 
         Assert.Equal(scene, SceneManager.GetActiveScene().name);
-        Assert.False(GoneObjectListensForHighscores());
+        Assert.False(GoneObjectListens(HighscoreManager.instance.OnReturnFromServer));
     }
 
     [Fact]

@@ -59,9 +59,9 @@ public abstract class SceneTest : IDisposable
         return FinishScreenManager.instance;
     }
 
-    /// <summary>Whether an object that is gone still listens for the highscores' answer.</summary>
-    protected static bool GoneObjectListensForHighscores() =>
-        Array.Exists(HighscoreManager.instance.OnReturnFromServer?.GetInvocationList() ?? new Delegate[0], d => d.Target is UnityEngine.Object o && !o);
+    /// <summary>Whether an object that is gone still listens to the event, such as the highscores' answer.</summary>
+    protected static bool GoneObjectListens(Delegate handlers) =>
+        Array.Exists(handlers?.GetInvocationList() ?? new Delegate[0], d => d.Target is UnityEngine.Object o && !o);
 
     protected static Vector3 PlayerTile()
     {
