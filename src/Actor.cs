@@ -72,6 +72,8 @@ public class Actor : MonoBehaviour
         {
             OnBeginFall( dir );
         }
+        // A fall still running is ended first, so one routine moves the actor and can be stopped.
+        StopFallingState( );
         fallRoutine = StartCoroutine( FallRoutine( moveDuration, fakeFallingInStart ) );
     }
 
@@ -101,6 +103,10 @@ public class Actor : MonoBehaviour
         }
         else
         {
+            if( fadeTrailRoutine != null )
+            {
+                StopCoroutine( fadeTrailRoutine );
+            }
             punchTrail.gameObject.SetActive( true );
             punchTrail.time = 1;
         }

@@ -121,6 +121,8 @@ public class Boss : Actor
 		{
 			//Destroy Projectile
 			Destroy(projectile.gameObject);
+			// A boss already dying loses no more HP.
+			if (hp <= 0) return;
 			//lose HP
 			hp--;
 

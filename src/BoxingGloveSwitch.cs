@@ -73,8 +73,8 @@ public class BoxingGloveSwitch : Actor
     }
 
     /// <summary>
-    /// Hooked to cube.OnRespawn so a respawning cube stops being carried. It unhooks itself, so it
-    /// fires once per launch.
+    /// Hooked to cube.OnRespawn so a respawning cube stops being carried. It is unhooked on respawn
+    /// or landing, so it fires at most once per launch.
     /// </summary>
     private void StopPunchRoutine(PushableCube cube)
     {
@@ -180,6 +180,11 @@ public class BoxingGloveSwitch : Actor
                 wobbler.mover.SetState(Move.MoveState.Idle);
                 WobblerSoundEffects.instance.PlayLandingSound(1f);
             } 
+        }
+
+        if (cube != null)
+        {
+            cube.OnRespawn -= StopPunchRoutine;
         }
 
         LevelManager.instance.RunPunchLandEvent(victim);

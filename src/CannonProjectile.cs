@@ -25,9 +25,9 @@ public class CannonProjectile : MonoBehaviour
 		while(timer < duration)
         {
 			timer += Time.deltaTime;
-			// The timer is the lerp fraction, so the flight reaches the origin after one second
-			// whatever duration is set.
-			transform.position = Vector3.Lerp(startPos, endPos, timer) + Vector3.up * hightCurve.Evaluate(timer);
+			// The flight reaches the origin after duration seconds, with the height curve sampled
+			// from 0 to 1.
+			transform.position = Vector3.Lerp(startPos, endPos, timer / duration) + Vector3.up * hightCurve.Evaluate(timer / duration);
 			yield return null;
         }
 

@@ -132,10 +132,12 @@ public class EnergyOrb : Collectible, ISquashable
             yield return null;
         }
 
-        eatenByGate.Invoke();
+        // With a gate in the scene the gate flight that GetCaught starts invokes eatenByGate and
+        // keeps flying set until it ends.
+        if (Game.gate == null) eatenByGate.Invoke();
 
-        GetCaught(null, 0.0f);
         flying = false;
+        GetCaught(null, 0.0f);
         CatchableInteractorPlayer.instance.RemoveFromCatchableList(this);
     }
 

@@ -91,6 +91,7 @@ public class Grid : MonoBehaviour
             if (ComparePos(slot[i].pos, pos) && slot[i].owner == type)
             {
                 slot.RemoveAt(i);
+                i--;
             }
         }
     }

@@ -302,7 +302,7 @@ public class Player : Wobbler, IActivatable {
     }
 
     public void StopMovement(bool snapToTile = false) {
-        mover.ForceStopMovement(false);
+        mover.ForceStopMovement(snapToTile);
     }
 
 	protected override void OnUpdate() {

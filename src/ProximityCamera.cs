@@ -121,7 +121,7 @@ public class ProximityCamera : MonoBehaviour
                 closest = mainNode.connections[i];
                 closest.localIndex = i;
             }
-            else if(mainNode.connections[i].playerDistance < other.playerDistance || other == null)
+            else if(other == closest || mainNode.connections[i].playerDistance < other.playerDistance || other == null)
             {
                 other = mainNode.connections[i];
                 other.localIndex = i;

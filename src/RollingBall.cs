@@ -20,6 +20,7 @@ public class RollingBall : Actor, IActivatable, ISpawnable
     {
         Water.instance.RemoveActorFromWater(this);
         rb.velocity = Vector3.zero;
+        rb.angularVelocity = Vector3.zero;
     }
 
     bool IActivatable.CanActivate(Actor triggerToActivate)

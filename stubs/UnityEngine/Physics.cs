@@ -87,6 +87,7 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public Vector3 velocity;
+        public Vector3 angularVelocity;
         public float drag;
         internal float mass = 1f;
         public bool isKinematic;
