@@ -71,11 +71,11 @@ public class CatchableInteractorPlayer : CatchableInteractor {
 
             }
 
-			//Check the catchable is close enough to the player
-			//clamp the height, so only x / z matters
-
 			if ((touchingCatchables[i] as Actor) == null)
 				continue;
+
+			//Check the catchable is close enough to the player
+			//clamp the height, so only x / z matters
 
 			Vector3 playerPos = Game.player.transform.position;
 			Vector3 catcherPos = (touchingCatchables[i] as Actor).transform.position;
