@@ -306,7 +306,7 @@ public class MechanicsTests : SceneTest
         // The slab this frame's cast found is no answer to a cast for enemies.
         Raycaster dumpCheck = Game.player.RaycasterToUse(Player.RaycasterType.Dump);
         Assert.True(dumpCheck.Raycast());
-        Assert.False(dumpCheck.Raycast(out RaycastHit enemyHit, Scene.Layers(21)));
+        Assert.False(dumpCheck.Raycast(out _, Scene.Layers(21)));
     }
 
     [Fact]

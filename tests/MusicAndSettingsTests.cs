@@ -27,8 +27,7 @@ public class MusicAndSettingsTests : SceneTest
             Scene.Arrival();
             LevelManager.instance.musicType = MusicManager.MusicType.Dangerous;
         });
-        AudioSource player = MusicManager.instance.musicPlayer;
-        return player;
+        return MusicManager.instance.musicPlayer;
     }
 
     [Fact]
