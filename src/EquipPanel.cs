@@ -29,7 +29,7 @@ public class EquipPanel : MonoBehaviour
         GameInfo_SO gameInfo = Resources.Load<GameInfo_SO>("GameInfo_SO");
         GameObject equipUI          = Resources.Load<GameObject>("EquipUI");
 
-        GameObject equipInstance = (GameObject)Instantiate(equipUI);
+        GameObject equipInstance = Instantiate(equipUI);
         // Activated before the GameObject.Find calls below, because Find only returns active
         // objects.
         equipInstance.SetActive(true);

@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-using UnityEngine;
-
 public static class LevelList
 {    
     public static Dictionary<int, Level.LevelInfo> level;

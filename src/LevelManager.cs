@@ -39,7 +39,7 @@ public class LevelManager : MonoBehaviour
 
         if (gui != null)
         {
-		    guiInstance = (GameObject)Instantiate(gui, Vector3.zero, Quaternion.identity);
+		    guiInstance = Instantiate(gui, Vector3.zero, Quaternion.identity);
         }
         else
         {

@@ -28,7 +28,7 @@ public class MusicManager : MonoBehaviour
             if (_instance == null)
             {                
                 // Created from the prefab referenced in the GameInfo_SO resource.
-                GameObject go = (GameObject)Instantiate(Resources.Load<GameInfo_SO>("GameInfo_SO").musicPlayerPrefab);
+                GameObject go = Instantiate(Resources.Load<GameInfo_SO>("GameInfo_SO").musicPlayerPrefab);
 
                 //We want to keep the music objects name same across instances.
                 go.name = "Audio Player";                

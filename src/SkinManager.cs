@@ -207,7 +207,7 @@ public class SkinManager : MonoBehaviour {
 
     void InstantiateSkin(Skin skin) {
 
-        GameObject obj = null; ;
+        GameObject obj = null;
 
         if (SkinIsColor(skin)) {
             // Each call adds another ColorChanger component.
