@@ -32,13 +32,13 @@ public class ColorChanger : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Random.Range with ints excludes the maximum, so this returns skins 1 to 4 only; 0 is
-	/// skipped.
+	/// Random.Range with ints excludes the maximum, so this returns the four colour skins only;
+	/// Sunglasses (0) is skipped.
 	/// </summary>
 	public static SkinManager.Skin GetRandomColor()
 	{
 		// 0 is skip
-		int randomInt = Random.Range(1, 5);
+		int randomInt = Random.Range((int)SkinManager.Skin.Color_Yellow, (int)SkinManager.Skin.Color_Blue + 1);
 		SkinManager.Skin color = (SkinManager.Skin)randomInt;
 
 		return color;
@@ -46,8 +46,8 @@ public class ColorChanger : MonoBehaviour
 
 	public static void UnequipAllOtherColorsThan(SkinManager.Skin color)
 	{
-		// Assumes skins 1 to 4 are the four colour skins.
-		for(int i = 1; i <= 4; i++)
+		// Assumes the four colour skins run from Color_Yellow to Color_Blue.
+		for(int i = (int)SkinManager.Skin.Color_Yellow; i <= (int)SkinManager.Skin.Color_Blue; i++)
 		{
 			if (i != (int)color)
 			{

@@ -238,8 +238,8 @@ public class SkinManager : MonoBehaviour {
     }
 
     public static bool SkinIsColor(Skin skin) {
-        // Relies on the enum order: values 1 to 4 are the four colours.
-        if ((int)skin >= 1 && (int)skin <= 4) {
+        // Relies on the enum order: the four colours run from Color_Yellow to Color_Blue.
+        if (skin >= Skin.Color_Yellow && skin <= Skin.Color_Blue) {
             return true;
         } else {
             return false;
