@@ -505,7 +505,7 @@ public class Boss : Actor
 					int closestPointIndex = 0;
 
 					var closestSqr = Vector3.SqrMagnitude(player.transform.position - targetPoints[closestPointIndex].position);
-					var secondClosesIndex = -1;
+					var secondClosestIndex = -1;
 					var secondClosestSqr = -1f;
 					float tempSqr;
 					for (int i = 1; i < totalPoints; i++)
@@ -514,7 +514,7 @@ public class Boss : Actor
 						if (tempSqr < closestSqr)
 						{
 							//Set second closest to old closest point
-							secondClosesIndex = closestPointIndex;
+							secondClosestIndex = closestPointIndex;
 							secondClosestSqr = closestSqr;
 
 							//set new closest point
@@ -524,16 +524,16 @@ public class Boss : Actor
 						}
 						else
 						{
-							if(secondClosesIndex == -1)
+							if(secondClosestIndex == -1)
                             {
 								//set new second closest if old second closest is not set
-								secondClosesIndex = i;
+								secondClosestIndex = i;
 								secondClosestSqr = tempSqr;
 							}
 							else if(tempSqr < secondClosestSqr)
 							{
 								//Set new second closest point
-								secondClosesIndex = i;
+								secondClosestIndex = i;
 								secondClosestSqr = tempSqr;
 							}
 						}
@@ -544,9 +544,9 @@ public class Boss : Actor
 					if (pointIndex == closestPointIndex)
 					{
 						//Move away from closest point
-						if (secondClosesIndex > pointIndex)
+						if (secondClosestIndex > pointIndex)
 						{
-							if (pointIndex == 0 && secondClosesIndex == totalPoints - 1)
+							if (pointIndex == 0 && secondClosestIndex == totalPoints - 1)
 							{
 								pointIndex = totalPoints - 1;
 							}
@@ -562,7 +562,7 @@ public class Boss : Actor
 						}
 						else
 						{
-							if (pointIndex == totalPoints - 1 && secondClosesIndex == 0)
+							if (pointIndex == totalPoints - 1 && secondClosestIndex == 0)
 							{
 								pointIndex = 0;
 							}

@@ -19,7 +19,7 @@ public class Login : MonoBehaviour {
 		}
 	}
 	
-	void OnSatusText (string text) {
+	void OnStatusText (string text) {
 		statusText.text = text;
 		if (text == "Login Success!") {
 			if (FinishScreenManager.instance != null) {
@@ -41,8 +41,8 @@ public class Login : MonoBehaviour {
 	}
 
 	public void OnLoginClick() {
-		Auth.instance.responseText -= OnSatusText;
-		Auth.instance.responseText += OnSatusText;
+		Auth.instance.responseText -= OnStatusText;
+		Auth.instance.responseText += OnStatusText;
 		Auth.Login(usernameField.text, passwordField.text);
 	}
 

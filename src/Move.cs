@@ -311,7 +311,7 @@ public class Move : MonoBehaviour
 			return false;
 
 		//HACKY: Check if we're walking on top of a box
-		PushableCube currentPushalbe = null;
+		PushableCube currentPushable = null;
 
 		//Do the forward line check
 		if (groundCaster.Raycast())
@@ -328,10 +328,10 @@ public class Move : MonoBehaviour
 			//calculate next height level, if we are walking to a cube
 			if (hitInfo.transform != null)
 			{
-				currentPushalbe = hitInfo.transform.GetComponent<PushableCube>();
+				currentPushable = hitInfo.transform.GetComponent<PushableCube>();
 			}
 
-			if (currentPushalbe != null)
+			if (currentPushable != null)
 			{
 				//do step up
 				if (Vector3.Dot(hitInfo.normal, Vector3.up) < 0.9f)
@@ -367,7 +367,7 @@ public class Move : MonoBehaviour
 					Debug.DrawLine(transform.position, correctedDestPos, Color.red);
 				}
 
-				if (currentPushalbe != null && !walkingOnBox)
+				if (currentPushable != null && !walkingOnBox)
 				{
 					//Hack to make sure we don't jump when we hit a box beneath us
 					destinationPos.y = transform.position.y;

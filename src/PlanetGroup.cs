@@ -118,8 +118,8 @@ public class PlanetGroup : MonoBehaviour {
 		butHowPanel.SetActive(false);
 	}
 
-	private void AuthResponse(string responce){
-		if (responce == "Login Success!") {
+	private void AuthResponse(string response){
+		if (response == "Login Success!") {
 			LoginLogoutButtonShow ();
 			BackButtonPressed ();
 		}
