@@ -407,7 +407,7 @@ public class Enemy : Wobbler, ICatchable, IActivatable
             GameObject spawnedOrb = Instantiate(gameInfo.orbPrefab, orbObject.transform.position, Quaternion.identity);
             EnergyOrb energyOrb = spawnedOrb.GetComponent<EnergyOrb>();
             energyOrb.transform.localScale = gameInfo.orbPrefab.transform.localScale;
-            energyOrb.FlyToPos2(Game.player.transform, Vector3.up * 0.5f);
+            energyOrb.FlyToPos(Game.player.transform, Vector3.up * 0.5f);
         }
 
         if (dumpingSlab.deleteOnDump)

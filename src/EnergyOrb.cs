@@ -100,7 +100,7 @@ public class EnergyOrb : Collectible, ISquashable
     /// Two 0.75 s eased legs: first to two units above the target, then down onto it. Both legs
     /// re-read the target each frame, so a moving target is followed.
     /// </summary>
-    protected virtual System.Collections.IEnumerator FlyToPosRoutine2(Transform target, Vector3 offset)
+    protected virtual System.Collections.IEnumerator FlyToPosRoutine(Transform target, Vector3 offset)
     {
         flying = true;
         Vector3 fromPos = transform.position;
@@ -186,9 +186,9 @@ public class EnergyOrb : Collectible, ISquashable
         StartCoroutine(FlyToGateRoutine(target));
     }
 
-    public void FlyToPos2(Transform target, Vector3 offset)
+    public void FlyToPos(Transform target, Vector3 offset)
     {
-        StartCoroutine(FlyToPosRoutine2(target, offset));
+        StartCoroutine(FlyToPosRoutine(target, offset));
     }
 
     /// <summary>

@@ -266,7 +266,7 @@ public class Move : MonoBehaviour
 				if (wobbler is Enemy)
 					return false;
 
-				float stepH2 = cubeITriedToPush.transform.position.y - (transform.position.y);
+				float heightDifference = cubeITriedToPush.transform.position.y - (transform.position.y);
 
 				if (!cubeITriedToPush.CanBePushed(inputDir, transform))
 				{
@@ -274,7 +274,7 @@ public class Move : MonoBehaviour
 				}
 
 				//add height offset, if we move from a cube that is higher/lower than the other one
-				if (Mathf.Abs(stepH2) > 0.01f)
+				if (Mathf.Abs(heightDifference) > 0.01f)
 				{
 					cubeITriedToPush.SetLayer(20);
 				}

@@ -213,7 +213,7 @@ public class Player : Wobbler, IActivatable {
         // Drowning waits an extra 0.2 s before the shared 3 s pause.
         switch (methodOfDeath) {
             case MethodOfDeath.Water:
-                squasher.Squash2(0.8f);
+                squasher.SquashSlowly(0.8f);
                 yield return new WaitForSeconds(0.2f);
                 break;
             case MethodOfDeath.Impact:

@@ -37,8 +37,8 @@ public class Raycaster : MonoBehaviour {
 			hit = true;
 			rayHit = newRayHit;
 		} else {
-			foreach(QuackRay ray2 in quackRay.chain) {
-				RaycastRecursive(ray2, endPos, newLayerMask );
+			foreach(QuackRay chainedRay in quackRay.chain) {
+				RaycastRecursive(chainedRay, endPos, newLayerMask );
 			}
 		}
 	}

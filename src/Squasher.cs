@@ -64,7 +64,7 @@ public class Squasher : MonoBehaviour {
 		inSquashSoYouCantFall = false;
 	}
 
-	IEnumerator SquashRoutine2(float amount, bool lockedMovement, bool recover = true) {
+	IEnumerator SquashSlowlyRoutine(float amount, bool lockedMovement, bool recover = true) {
 		if (lockedMovement) {
 			inSquashSoYouCantFall = true;
 		}
@@ -105,8 +105,8 @@ public class Squasher : MonoBehaviour {
 				while (squashTimer < squashDuration) {
 					squashTimer += Time.deltaTime;
 					float smoothTimer = Mathf.SmoothStep(0, 1, squashTimer/squashDuration);
-					float smoothTimer2 = Mathf.SmoothStep(0, 1, smoothTimer);
-					transform.localScale = Vector3.Lerp(scales[i], scales[i+1], smoothTimer2 );
+					float extraSmoothTimer = Mathf.SmoothStep(0, 1, smoothTimer);
+					transform.localScale = Vector3.Lerp(scales[i], scales[i+1], extraSmoothTimer );
 					yield return null;
 				}
 				squashDuration *= 1.3f;
@@ -120,8 +120,8 @@ public class Squasher : MonoBehaviour {
 		StartCoroutine( SquashRoutine(amount, prohibitFalling, recover) );
 	}
 
-	public void Squash2(float amount, bool prohibitFalling = true, bool recover = true) {
+	public void SquashSlowly(float amount, bool prohibitFalling = true, bool recover = true) {
 		StopAllCoroutines();
-		StartCoroutine( SquashRoutine2(amount, prohibitFalling, recover) );
+		StartCoroutine( SquashSlowlyRoutine(amount, prohibitFalling, recover) );
 	}
 }

@@ -19,8 +19,8 @@ public class WaterScroll : MonoBehaviour {
     { 
         // Both axes share one sine, so the wobble runs diagonally, on top of a steady drift (0.3
         // per second gives 3 after 10 s).
-        Vector2 offset2 = new Vector2(Mathf.Sin(Time.time * sinusSpeed) * scrollAmount, Mathf.Sin(Time.time * sinusSpeed) * scrollAmount);
-        offset2 += Vector2.one * Time.time * scrollSpeed;
-        mat.SetTextureOffset(Shader.PropertyToID("_MainTex"), offset2);
+        Vector2 offset = new Vector2(Mathf.Sin(Time.time * sinusSpeed) * scrollAmount, Mathf.Sin(Time.time * sinusSpeed) * scrollAmount);
+        offset += Vector2.one * Time.time * scrollSpeed;
+        mat.SetTextureOffset(Shader.PropertyToID("_MainTex"), offset);
     }
 }
