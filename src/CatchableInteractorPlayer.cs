@@ -78,13 +78,13 @@ public class CatchableInteractorPlayer : CatchableInteractor {
 			//clamp the height, so only x / z matters
 
 			Vector3 playerPos = Game.player.transform.position;
-			Vector3 catcherPos = (touchingCatchables[i] as Actor).transform.position;
+			Vector3 catchablePos = (touchingCatchables[i] as Actor).transform.position;
 
 			// Height is flattened so only x/z distance counts; a catchable must be within 0.2
 			// units horizontally.
-			catcherPos.y = playerPos.y;
+			catchablePos.y = playerPos.y;
 
-			float distance = Vector3.Distance(playerPos, catcherPos);
+			float distance = Vector3.Distance(playerPos, catchablePos);
 
 			if (distance > 0.2f)
 				continue;

@@ -20,7 +20,7 @@ public class Duck : NPC_Swimmer
         nextTarget = GetNextWaypoint(nextTarget);
     }
 
-    void DuckGoToWaypointRoutine(Transform waypoint)
+    void DuckGoToWaypoint(Transform waypoint)
     {
         Vector3 dir = waypoint.transform.position - transform.position;
 
@@ -48,6 +48,6 @@ public class Duck : NPC_Swimmer
 
     private void Update()
     {
-        DuckGoToWaypointRoutine(nextTarget);
+        DuckGoToWaypoint(nextTarget);
     }
 }

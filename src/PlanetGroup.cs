@@ -324,8 +324,8 @@ public class PlanetGroup : MonoBehaviour {
 		selectionState = SelectionState.InspectLevel;
 		titleText.text = LevelList.level[target.levelId].displayName;
 		ShowOnePlanet(target);
-		Quaternion camStartPos = cam.transform.rotation;
-		Quaternion camEndPos = target.transform.rotation * Quaternion.Euler(0, -20, 0);
+		Quaternion camStartRot = cam.transform.rotation;
+		Quaternion camEndRot = target.transform.rotation * Quaternion.Euler(0, -20, 0);
 		Vector3 startPos = titleBox.position;
 		Vector2 startWidth = titleBox.sizeDelta;
 		Vector3 endPos = smallTitleBox.position;
@@ -337,7 +337,7 @@ public class PlanetGroup : MonoBehaviour {
 		while (timer < totalDuration / 1000f) {
 			timer += Time.deltaTime;
 			float lerper = timer / (totalDuration / 1000f);
-			cam.transform.rotation = Quaternion.Lerp(camStartPos, camEndPos, lerper);
+			cam.transform.rotation = Quaternion.Lerp(camStartRot, camEndRot, lerper);
 			titleBox.position = Vector3.Lerp(startPos, endPos, lerper);
 			titleBox.sizeDelta = Vector2.Lerp(startWidth, endWidth, lerper);
 			levelInspectionPanel.alpha = Mathf.Lerp(levelInspectionPanel.alpha, 1, lerper);
@@ -353,8 +353,8 @@ public class PlanetGroup : MonoBehaviour {
 	IEnumerator LevelSelectRoutine(float duration = 0.25f) {
 		ToggleSelectAndPlayButton();
 		ShowAllPlanets();
-		Quaternion camStartPos = cam.transform.rotation;
-		Quaternion camEndPos = camStartPos * Quaternion.Euler(0, 20, 0);
+		Quaternion camStartRot = cam.transform.rotation;
+		Quaternion camEndRot = camStartRot * Quaternion.Euler(0, 20, 0);
 		Vector3 startPos = titleBox.position;
 		Vector2 startWidth = titleBox.sizeDelta;
 		Vector3 endPos = largeTitleBox.position;
@@ -364,7 +364,7 @@ public class PlanetGroup : MonoBehaviour {
 		do {
 			timer += Time.deltaTime;
 			float lerper = timer / duration;
-			cam.transform.rotation = Quaternion.Lerp(camStartPos, camEndPos, lerper);
+			cam.transform.rotation = Quaternion.Lerp(camStartRot, camEndRot, lerper);
 			titleBox.position = Vector3.Lerp(startPos, endPos, lerper);
 			titleBox.sizeDelta = Vector2.Lerp(startWidth, endWidth, lerper);
 			levelInspectionPanel.alpha = Mathf.Lerp(levelInspectionPanel.alpha, 0, lerper);
@@ -380,10 +380,10 @@ public class PlanetGroup : MonoBehaviour {
 
 	IEnumerator MainMenuRoutine()
 	{
-		Quaternion camStartPos = cam.transform.rotation;
-		Vector3 temp = camStartPos.eulerAngles;
+		Quaternion camStartRot = cam.transform.rotation;
+		Vector3 temp = camStartRot.eulerAngles;
 		temp.x = 90;
-		Quaternion camEndPos = Quaternion.Euler(temp);
+		Quaternion camEndRot = Quaternion.Euler(temp);
 		StartCoroutine(BotPanelVisibilityRoutine(0, 0.25f));
 		StartCoroutine(MainMenuVisibilityRoutine(1, 0.25f));
 
@@ -391,15 +391,15 @@ public class PlanetGroup : MonoBehaviour {
 		while (timer < 0.5f) {
 			timer += Time.deltaTime;
 			float lerper = timer / 0.5f;
-			cam.transform.rotation = Quaternion.Lerp(camStartPos, camEndPos, lerper);
+			cam.transform.rotation = Quaternion.Lerp(camStartRot, camEndRot, lerper);
 			yield return null;
 		}
 	}
 
 	IEnumerator StartLevelRoutine(float duration = 0.25f) {
 		ShowAllPlanets();
-		Quaternion camStartPos = cam.transform.rotation;
-		Quaternion camEndPos = camStartPos * Quaternion.Euler(0, 20, 0);
+		Quaternion camStartRot = cam.transform.rotation;
+		Quaternion camEndRot = camStartRot * Quaternion.Euler(0, 20, 0);
 		Vector3 startPos = titleBox.position;
 		Vector2 startWidth = titleBox.sizeDelta;
 		Vector3 endPos = largeTitleBox.position;
@@ -410,7 +410,7 @@ public class PlanetGroup : MonoBehaviour {
 		do {
 			timer += Time.deltaTime;
 			float lerper = timer / duration;
-			cam.transform.rotation = Quaternion.Lerp(camStartPos, camEndPos, lerper);
+			cam.transform.rotation = Quaternion.Lerp(camStartRot, camEndRot, lerper);
 			titleBox.position = Vector3.Lerp(startPos, endPos, lerper);
 			titleBox.sizeDelta = Vector2.Lerp(startWidth, endWidth, lerper);
 			levelInspectionPanel.alpha = Mathf.Lerp(levelInspectionPanel.alpha, 0, lerper);
