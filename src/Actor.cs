@@ -356,8 +356,6 @@ public class Actor : MonoBehaviour
 
         if( upInfo.transform != null )
         {
-            var overPos = upInfo.transform.position;
-            overPos.y = transform.position.y;
             print( "Found something above: " + upInfo.transform.name );
             var a = upInfo.transform.GetComponent<Actor>( );
             a.StartFalling( Vector3.zero, 0.05f );

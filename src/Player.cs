@@ -244,8 +244,7 @@ public class Player : Wobbler, IActivatable {
 
     public void UpdateRotatorTargetRotation() {
 
-        // origRot is read but the target becomes the current rotation snapped to 90° steps.
-        Vector3 origRot = Game.player.moveRotator.toRot.eulerAngles;
+        // The target becomes the current rotation snapped to 90° steps.
         Vector3 rot = Game.player.moveRotator.rotationObj.eulerAngles;
 
         rot.x = Mathf.Round(rot.x / 90f) * 90f;
